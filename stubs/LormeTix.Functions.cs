@@ -1,6 +1,7 @@
 // Stand-in for the host application: LormeTix measurement functions (bases of the I/V sweep functions). Not the real host code.
 using System;
 using System.Collections.Generic;
+using System.Xml.Serialization;
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
 using Agilent.B1500.Instrumentation.Models.Spa.Functions;
@@ -74,8 +75,10 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Functions
             Bias = (IvSweepBiasSetup)x.Bias.Clone();
         }
 
+        [XmlIgnore]
         public IvSweepSourceSetup Sweep { get; protected set; }
 
+        [XmlIgnore]
         public IvSweepBiasSetup Bias { get; protected set; }
 
         public override void Preset(ISetupContext context)
@@ -117,8 +120,10 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Functions
             Bias = (IvSweepBiasSetup)x.Bias.Clone();
         }
 
+        [XmlIgnore]
         public MultiChannelIvSweepSourceSetup Sweep { get; protected set; }
 
+        [XmlIgnore]
         public IvSweepBiasSetup Bias { get; protected set; }
 
         public override void Preset(ISetupContext context)

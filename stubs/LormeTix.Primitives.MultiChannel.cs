@@ -224,7 +224,8 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
     // One primary channel of a multi channel sweep.
     public class SmuIvSweepRangeSetup : ICloneable
     {
-        // Which output the channel forces: V/SV voltage, I/SI current.
+        // Which output the channel forces: V/SV voltage, I/SI current. (XML name kept apart from the bias switch.)
+        [XmlType("SmuIvSweepRangeSetupSwitch")]
         public enum SetupSwitch
         {
             V,

@@ -1,0 +1,408 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Xml.Serialization;
+
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Functions;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
+using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
+using Agilent.B1500.Test.Methods.ServiceInterface;
+using Agilent.B1500.Transport;
+
+namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
+{
+    /// <summary>
+    /// Function of the I/V list sweep: primary source lists (one per VAR1 channel), the secondary
+    /// list, biases, timing, ADCs and monitors, each value a literal or a script.
+    /// </summary>
+    [XmlRoot("IvListSweepScriptFunction", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix")]
+    public class IvListSweepScriptFunction : MeasurementFunction, IIvListSweepScriptFunction
+    {
+        private IvListSweepSourceSetup sweep;
+        private IvSweepBiasSetup bias;
+        private IvListSweepTimingScript timing;
+        private HrAdcScript hrAdc;
+        private HsAdcAutoAveragingScript hsAdcAuto;
+        private HsAdcManualAveragingScript hsAdcManual;
+        private HsAdcPlcAveragingScript hsAdcPlc;
+        private IvListSweepMonitorSetup monitor;
+        private List<ChannelUnitDefinition> channels;
+
+        public IvListSweepScriptFunction() : this(Setup.GlobalContext)
+        {
+        }
+
+        public IvListSweepScriptFunction(ISetupContext context)
+        {
+            Throw.ForNull(context);
+            sweep = new IvListSweepSourceSetup(new PrimaryIvListSweepScript(), new SecondaryIvListSweepSetup());
+            bias = new IvSweepBiasSetup(new BiasScriptSequence());
+            timing = new IvListSweepTimingScript();
+            hrAdc = new HrAdcScript();
+            hsAdcAuto = new HsAdcAutoAveragingScript();
+            hsAdcManual = new HsAdcManualAveragingScript();
+            hsAdcPlc = new HsAdcPlcAveragingScript();
+            monitor = new IvListSweepMonitorSetup(new MonitorScriptSequence());
+            channels = DefaultChannels();
+        }
+
+        protected IvListSweepScriptFunction(IvListSweepScriptFunction x) : base(x)
+        {
+            sweep = (IvListSweepSourceSetup)x.sweep.Clone();
+            bias = (IvSweepBiasSetup)x.bias.Clone();
+            timing = (IvListSweepTimingScript)x.timing.Clone();
+            hrAdc = (HrAdcScript)x.hrAdc.Clone();
+            hsAdcAuto = (HsAdcAutoAveragingScript)x.hsAdcAuto.Clone();
+            hsAdcManual = (HsAdcManualAveragingScript)x.hsAdcManual.Clone();
+            hsAdcPlc = (HsAdcPlcAveragingScript)x.hsAdcPlc.Clone();
+            monitor = (IvListSweepMonitorSetup)x.monitor.Clone();
+            channels = new List<ChannelUnitDefinition>();
+            foreach (ChannelUnitDefinition channel in x.channels) {
+                channels.Add((ChannelUnitDefinition)channel.Clone());
+            }
+        }
+
+        /// <summary>
+        /// A function whose table holds only the VAR1 channel.
+        /// </summary>
+        public static IvListSweepScriptFunction CreateMinimum(ISetupContext context)
+        {
+            IvListSweepScriptFunction function = new IvListSweepScriptFunction(context);
+            function.channels.RemoveAll(c => c.Function != ChannelUnitDefinition.ChannelFunction.VAR1);
+            return function;
+        }
+
+        private static List<ChannelUnitDefinition> DefaultChannels()
+        {
+            return new List<ChannelUnitDefinition> {
+                new ChannelUnitDefinition(SmuDescriptor.Parse("SMU1"), "V1", "I1", ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.VAR1),
+                new ChannelUnitDefinition(SmuDescriptor.Parse("SMU2"), "V2", "I2", ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.CONST)
+            };
+        }
+
+        [XmlIgnore]
+        public IvListSweepSourceSetup Sweep
+        {
+            get { return sweep; }
+        }
+
+        [XmlIgnore]
+        public PrimaryIvListSweepScript Primary
+        {
+            get { return (PrimaryIvListSweepScript)sweep.Primary; }
+        }
+
+        [XmlIgnore]
+        public IvSweepBiasSetup Bias
+        {
+            get { return bias; }
+        }
+
+        [XmlIgnore]
+        public IvListSweepTimingScript Timing
+        {
+            get { return timing; }
+        }
+
+        [XmlIgnore]
+        public HrAdcScript HrAdc
+        {
+            get { return hrAdc; }
+        }
+
+        [XmlIgnore]
+        public HsAdcAutoAveragingScript HsAdcAuto
+        {
+            get { return hsAdcAuto; }
+        }
+
+        [XmlIgnore]
+        public HsAdcManualAveragingScript HsAdcManual
+        {
+            get { return hsAdcManual; }
+        }
+
+        [XmlIgnore]
+        public HsAdcPlcAveragingScript HsAdcPlc
+        {
+            get { return hsAdcPlc; }
+        }
+
+        [XmlIgnore]
+        public IvListSweepMonitorSetup Monitor
+        {
+            get { return monitor; }
+        }
+
+        [XmlIgnore]
+        internal List<ChannelUnitDefinition> Channels
+        {
+            get { return channels; }
+        }
+
+        public ChannelUnitDefinition[] ChannelsIO
+        {
+            get { return channels.ToArray(); }
+            set { channels = new List<ChannelUnitDefinition>(value ?? new ChannelUnitDefinition[0]); }
+        }
+
+        public override object Clone()
+        {
+            return new IvListSweepScriptFunction(this);
+        }
+
+        /// <summary>
+        /// Every part back to its defaults (scripts dropped, channel-made items removed) and the
+        /// default table. The parts stay the same objects, so links to them stay valid.
+        /// </summary>
+        public override void Preset(ISetupContext context)
+        {
+            Primary.Sequence.Clear();
+            Primary.Preset();
+            sweep.Secondary.Sweep = new SmuSecondaryListSweepSetup();
+            bias.Sequence.Clear();
+            timing.Preset();
+            hrAdc.Preset();
+            hsAdcAuto.Preset();
+            hsAdcManual.Preset();
+            hsAdcPlc.Preset();
+            monitor.Sequence.Clear();
+            channels.Clear();
+            channels.AddRange(DefaultChannels());
+        }
+
+        /// <summary>
+        /// Primary sources (each list), secondary when enabled, biases, then what the monitors
+        /// measure and the optional index and time-stamp columns.
+        /// </summary>
+        protected override void CollectDatumNames(IList<string> names)
+        {
+            for (int i = 0; i < Primary.Sequence.Count; i++) {
+                names.Add(Primary.Sequence[i].Sweep.DatumName);
+            }
+            if (sweep.Secondary.Sweep.Enabled) {
+                names.Add(sweep.Secondary.Sweep.DatumName);
+            }
+            CollectBiasDatumNames(bias.Sequence, names);
+            for (int i = 0; i < monitor.Sequence.Count; i++) {
+                SmuIvMonitorSetup unit = monitor.Sequence[i] as SmuIvMonitorSetup;
+                if (unit != null) {
+                    names.Add(unit.VName);
+                    names.Add(unit.IName);
+                }
+            }
+            names.Add(sweep.IndexName);
+            names.Add(monitor.TimeStampName);
+        }
+
+        /// <summary>
+        /// Evaluates the sweep (source lists, stop condition, bias retention), the bias and monitor
+        /// items that are scripts, the timing and the ADCs.
+        /// </summary>
+        public void Evaluate(IScriptContext context)
+        {
+            Throw.ForNull(context);
+            Primary.Evaluate(context);
+            for (int i = 0; i < bias.Sequence.Count; i++) {
+                EvaluateItem(bias.Sequence[i], context);
+            }
+            for (int i = 0; i < monitor.Sequence.Count; i++) {
+                EvaluateItem(monitor.Sequence[i], context);
+            }
+            timing.Evaluate(context);
+            hrAdc.Evaluate(context);
+            hsAdcAuto.Evaluate(context);
+            hsAdcManual.Evaluate(context);
+            hsAdcPlc.Evaluate(context);
+        }
+
+        private static void EvaluateItem(object item, IScriptContext context)
+        {
+            IScript script = item as IScript;
+            if (script != null) {
+                script.Evaluate(context);
+            }
+        }
+
+        public void Pack(IParameterPack package)
+        {
+            Throw.ForNull(package);
+            Primary.Pack(package);
+
+            SmuSecondaryListSweepSetup secondary = sweep.Secondary.Sweep;
+            for (int i = 0; i < secondary.Sources.Length; i++) {
+                package.AddParameter("Measurement.Secondary.Sources", i, FormatList(secondary.Sources[i]));
+            }
+            package.AddParameter("Measurement.Secondary.Compliance", 0, secondary.Compliance.Value);
+
+            for (int i = 0; i < bias.Sequence.Count; i++) {
+                SmuIvBiasSetup item = bias.Sequence[i] as SmuIvBiasSetup;
+                if (item != null) {
+                    package.AddParameter("Measurement.Bias.Source", i, item.Bias.Source.Value);
+                    package.AddParameter("Measurement.Bias.Compliance", i, item.Bias.Compliance.Value);
+                }
+            }
+
+            timing.Pack(package);
+            hrAdc.Pack(package);
+            PackCoeff(package, "Measurement.Adc.HighSpeed.Auto", hsAdcAuto.CoeffScript, hsAdcAuto.Coeff);
+            PackCoeff(package, "Measurement.Adc.HighSpeed.Manual", hsAdcManual.CoeffScript, hsAdcManual.Coeff);
+            PackCoeff(package, "Measurement.Adc.HighSpeed.Plc", hsAdcPlc.CoeffScript, hsAdcPlc.Coeff);
+
+            for (int i = 0; i < monitor.Sequence.Count; i++) {
+                SmuIvMonitorSetup unit = monitor.Sequence[i] as SmuIvMonitorSetup;
+                if (unit != null) {
+                    package.AddParameter("Measurement.Monitor.Unit", i, unit.SmuDscr.Name);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads every part back. The primary, bias and monitor sequences first get one item per
+        /// packed entry; monitor units go through translations["Measurement.Monitor.Unit"].
+        /// </summary>
+        public void Unpack(IParameterPack package, TranslationSet translations)
+        {
+            Throw.ForNull(package);
+            Throw.ForNull(translations);
+            ISetupContext context = new NullSetupContext();
+
+            int count = package.Parameters.IndicesOf("Measurement.Primary.Sources").Length;
+            while (Primary.Sequence.Count > count) {
+                Primary.Sequence.RemoveAt(Primary.Sequence.Count - 1);
+            }
+            while (Primary.Sequence.Count < count) {
+                Primary.Sequence.Add(new SmuIvListSweepScript());
+            }
+            Primary.Unpack(package);
+
+            SmuSecondaryListSweepSetup secondary = sweep.Secondary.Sweep;
+            int[] rows = package.Parameters.IndicesOf("Measurement.Secondary.Sources");
+            if (rows.Length > 0) {
+                double[][] sources = new double[rows.Length][];
+                for (int i = 0; i < rows.Length; i++) {
+                    string text;
+                    package.Parameters[rows[i]].GetValue(out text);
+                    sources[i] = ParseList(text);
+                }
+                secondary.Sources = sources;
+            }
+            Parameter parameter = package.Parameters["Measurement.Secondary.Compliance"];
+            if (parameter != null) {
+                double value;
+                parameter.GetValue(out value);
+                secondary.Compliance = new FullScaleQualifiedDouble(value);
+            }
+
+            count = package.Parameters.IndicesOf("Measurement.Bias.Source").Length;
+            Resize(bias.Sequence, count, () => bias.Sequence.Add(context, SmuDescriptor.CreateVirtual()));
+            for (int i = 0; i < count; i++) {
+                SmuIvBiasSetup item = bias.Sequence[i] as SmuIvBiasSetup;
+                if (item != null) {
+                    item.Bias.Source = ReadDouble(package, "Measurement.Bias.Source", i, item.Bias.Source);
+                    item.Bias.Compliance = ReadDouble(package, "Measurement.Bias.Compliance", i, item.Bias.Compliance);
+                }
+            }
+
+            timing.Unpack(package);
+            hrAdc.Unpack(package);
+            string script = UnpackCoeff(package, "Measurement.Adc.HighSpeed.Auto", hsAdcAuto);
+            if (script != null) hsAdcAuto.CoeffScript = script;
+            script = UnpackCoeff(package, "Measurement.Adc.HighSpeed.Manual", hsAdcManual);
+            if (script != null) hsAdcManual.CoeffScript = script;
+            script = UnpackCoeff(package, "Measurement.Adc.HighSpeed.Plc", hsAdcPlc);
+            if (script != null) hsAdcPlc.CoeffScript = script;
+
+            int[] units = package.Parameters.IndicesOf("Measurement.Monitor.Unit");
+            Resize(monitor.Sequence, units.Length, () => monitor.Sequence.Add(context, SmuDescriptor.CreateVirtual()));
+            for (int i = 0; i < units.Length; i++) {
+                SmuIvMonitorSetup unit = monitor.Sequence[i] as SmuIvMonitorSetup;
+                string text;
+                package.Parameters[units[i]].GetValue(out text);
+                text = translations["Measurement.Monitor.Unit"].Translate(text);
+                // A unit still given by a script is left to the channel assignment.
+                if (unit != null && text != null && IsUnitName(text)) {
+                    unit.SmuDscr = SmuDescriptor.FromName(text);
+                }
+            }
+        }
+
+        private static void Resize(SetupSequence sequence, int count, Action add)
+        {
+            while (sequence.Count > count) {
+                sequence.RemoveAt(sequence.Count - 1);
+            }
+            while (sequence.Count < count) {
+                add();
+            }
+        }
+
+        private static bool IsUnitName(string text)
+        {
+            try {
+                SmuDescriptor.FromName(text);
+                return true;
+            } catch (ArgumentException) {
+                return false;
+            }
+        }
+
+        private static void PackCoeff(IParameterPack package, string name, string script, IQualifiedDouble coeff)
+        {
+            if (script != null) {
+                package.AddParameter(name, 0, script);
+            } else {
+                package.AddParameter(name, 0, coeff.Value);
+            }
+        }
+
+        // Sets a packed number as the coefficient (dropping the script); gives a packed script back.
+        private static string UnpackCoeff(IParameterPack package, string name, AdcCoefficientSetup adc)
+        {
+            Parameter parameter = package.Parameters[name];
+            if (parameter == null) {
+                return null;
+            }
+            string script = null;
+            parameter.GetValue(ref script);
+            if (script == null) {
+                adc.Coeff = ReadDouble(package, name, 0, adc.Coeff);
+            }
+            return script;
+        }
+
+        private static IQualifiedDouble ReadDouble(IParameterPack package, string name, int index, IQualifiedDouble current)
+        {
+            Parameter parameter = package.Parameters[name, index];
+            double value = current.Value;
+            if (parameter != null) {
+                parameter.GetValue(ref value);
+            }
+            return new FullScaleQualifiedDouble(value);
+        }
+
+        private static string FormatList(double[] values)
+        {
+            string[] texts = new string[values.Length];
+            for (int i = 0; i < texts.Length; i++) {
+                texts[i] = values[i].ToString("R", CultureInfo.InvariantCulture);
+            }
+            return string.Join(",", texts);
+        }
+
+        private static double[] ParseList(string text)
+        {
+            if (string.IsNullOrEmpty(text)) {
+                return new double[0];
+            }
+            string[] texts = text.Split(',');
+            double[] values = new double[texts.Length];
+            for (int i = 0; i < values.Length; i++) {
+                values[i] = double.Parse(texts[i], NumberStyles.Float, CultureInfo.InvariantCulture);
+            }
+            return values;
+        }
+    }
+}

@@ -1,0 +1,417 @@
+using System;
+using System.Collections.Generic;
+using System.Xml.Serialization;
+
+using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Functions;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
+using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
+using Agilent.B1500.Transport;
+
+namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
+{
+    /// <summary>Multi-channel I/V sweep function of script parts; it holds its channel table.</summary>
+    [XmlRoot("MultiChannelIvSweepScriptFunction", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix")]
+    [XmlInclude(typeof(SmuSweepRangeScript))]
+    public class MultiChannelIvSweepScriptFunction : MultiChannelIvSweepSetupFunctionBase, IMultiChannelIvSweepScriptFunction
+    {
+        /// <summary>The function bound to a test setup; XML goes through Function.</summary>
+        public class Binding
+        {
+            public Binding() : this(new MultiChannelIvSweepScriptFunction()) { }
+
+            public Binding(MultiChannelIvSweepScriptFunction function) { Function = function; }
+
+            [XmlIgnore]
+            public MultiChannelIvSweepScriptFunction Bound { get; private set; }
+
+            public MultiChannelIvSweepScriptFunction Function { get { return Bound; } set { Throw.ForNull(value); Bound = value; } }
+        }
+
+        private const string Primary = "Measurement.Primary.", Secondary = "Measurement.Secondary.";
+        private const string BiasKey = "Measurement.Bias.", Adc = "Measurement.Adc.HighSpeed.";
+
+        private readonly ISetupContext context;
+
+        public MultiChannelIvSweepScriptFunction() : this(Setup.GlobalContext) { }
+
+        public MultiChannelIvSweepScriptFunction(ISetupContext context)
+            : base(new MultiChannelIvSweepSourceSetup(new PrimaryMultiChannelIvSweepSetup(new SmuIvSweepRangeSetupSequence()), new SecondaryIvSweepSetup()),
+                   new IvSweepBiasSetup(new BiasScriptSequence()))
+        {
+            Throw.ForNull(context);
+            this.context = context;
+            Spgu = new MultiChannelSpguScript(context);
+            SetDefaultChannels(true);
+        }
+
+        protected MultiChannelIvSweepScriptFunction(MultiChannelIvSweepScriptFunction x)
+            : base(x)
+        {
+            context = x.context;
+            Timing = (IvSweepTimingScript)x.Timing.Clone();
+            HsAdcAuto = (HsAdcAutoAveragingScript)x.HsAdcAuto.Clone();
+            HsAdcManual = (HsAdcManualAveragingScript)x.HsAdcManual.Clone();
+            HsAdcPlc = (HsAdcPlcAveragingScript)x.HsAdcPlc.Clone();
+            Port = (MultiChannelPortScript)x.Port.Clone();
+            Spgu = (MultiChannelSpguScript)x.Spgu.Clone();
+            Monitor = (MultiChannelIvSweepMonitorSetup)x.Monitor.Clone();
+            Channels = x.Channels.ConvertAll(c => (ChannelUnitDefinition)c.Clone());
+        }
+
+        // The smallest valid function: one VAR1 channel, no constants.
+        public static MultiChannelIvSweepScriptFunction CreateMinimum(ISetupContext context)
+        {
+            MultiChannelIvSweepScriptFunction function = new MultiChannelIvSweepScriptFunction(context);
+            function.SetDefaultChannels(false);
+            return function;
+        }
+
+        // The high-resolution A/D converter stays empty in this test.
+        [XmlIgnore]
+        public NullHrAdcScript HrAdc { get; } = new NullHrAdcScript();
+
+        [XmlIgnore]
+        public MultiChannelIvSweepMonitorSetup Monitor { get; private set; } = new MultiChannelIvSweepMonitorSetup(new MonitorScriptSequence());
+
+        public SmuSweepRangeScript Range(int index) { return (SmuSweepRangeScript)Sweep.Primary.Sequence[index].Sweep; }
+
+        internal List<ChannelUnitDefinition> Channels { get; private set; } = new List<ChannelUnitDefinition>();
+
+        // Parts saved as they are, then the XML mirrors.
+        public IvSweepTimingScript Timing { get; set; } = new IvSweepTimingScript();
+        public HsAdcAutoAveragingScript HsAdcAuto { get; set; } = new HsAdcAutoAveragingScript();
+        public HsAdcManualAveragingScript HsAdcManual { get; set; } = new HsAdcManualAveragingScript();
+        public HsAdcPlcAveragingScript HsAdcPlc { get; set; } = new HsAdcPlcAveragingScript();
+        public MultiChannelPortScript Port { get; set; } = new MultiChannelPortScript();
+        public MultiChannelSpguScript Spgu { get; set; }
+
+        public ChannelUnitDefinition[] ChannelsIO { get { return Channels.ToArray(); } set { Channels = new List<ChannelUnitDefinition>(value ?? new ChannelUnitDefinition[0]); } }
+
+        // Locus, scale and step count; the ranges stay.
+        public PrimaryMultiChannelIvSweepSetup PrimaryIO
+        {
+            get { return Sweep.Primary; }
+            set
+            {
+                SmuIvSweepRangeSetup[] ranges = RangesIO;
+                Sweep.Primary = Verify.NotNull(value);
+                RangesIO = ranges;
+            }
+        }
+
+        [XmlArrayItem(typeof(SmuIvSweepRangeSetup))]
+        public SmuIvSweepRangeSetup[] RangesIO { get { return Sweep.Primary.Sequence.SetupSequenceIO; } set { Sweep.Primary.Sequence.SetupSequenceIO = value; } }
+
+        public SmuSecondarySweepSetup SecondaryIO { get { return Sweep.Secondary.Sweep; } set { Sweep.Secondary.Sweep = Verify.NotNull(value); } }
+
+        // Text: the bias switch enum has the same XML name.
+        public string SecondaryEffectiveIO { get { return Sweep.Secondary.Effective.ToString(); } set { Sweep.Secondary.Effective = (SecondaryIvSweepSetup.SetupSwitch)Enum.Parse(typeof(SecondaryIvSweepSetup.SetupSwitch), value); } }
+
+        [XmlArrayItem(typeof(SmuIvBiasScript))]
+        public ChannelUnitBiasSetup[] BiasIO { get { return Bias.Sequence.SetupSequenceIO; } set { Bias.Sequence.SetupSequenceIO = value; } }
+
+        [XmlArrayItem(typeof(SmuIvMonitorScript))]
+        public ChannelUnitMonitorSetup[] MonitorIO { get { return Monitor.Sequence.SetupSequenceIO; } set { Monitor.Sequence.SetupSequenceIO = value; } }
+
+        public override object Clone()
+        {
+            return new MultiChannelIvSweepScriptFunction(this);
+        }
+
+        // Every part back to its defaults, default table.
+        public override void Preset(ISetupContext context)
+        {
+            base.Preset(context);
+            Timing.Preset();
+            HsAdcAuto.Preset();
+            HsAdcManual.Preset();
+            HsAdcPlc.Preset();
+            Sweep.Primary.Sequence.Clear();
+            Bias.Sequence.Clear();
+            Monitor.Sequence.Clear();
+            Port.Sequence.Clear();
+            SetDefaultChannels(true);
+        }
+
+        public void Evaluate(IScriptContext context)
+        {
+            Throw.ForNull(context);
+            foreach (SmuIvSweepRangeSetup range in RangesIO) {
+                (range.Sweep as IScript)?.Evaluate(context);
+            }
+            Timing.Evaluate(context);
+            HsAdcAuto.Evaluate(context);
+            HsAdcManual.Evaluate(context);
+            HsAdcPlc.Evaluate(context);
+            Port.Evaluate(context);
+            Spgu.Evaluate(context);
+        }
+
+        // Every part but the monitors (the rows make them); ranges, biases and ports by position.
+        public void Pack(IParameterPack package)
+        {
+            Throw.ForNull(package);
+            PrimaryMultiChannelIvSweepSetup primary = Sweep.Primary;
+            package.AddParameter(Primary + "Locus", 0, primary.Locus.Name);
+            package.AddParameter(Primary + "Scale", 0, primary.Scale.Name);
+            package.AddParameter(Primary + "StepCount", 0, primary.StepCount.Value);
+            for (int i = 0; i < primary.Sequence.Count; ++i) {
+                SmuSweepRangeSetup range = primary.Sequence[i].Sweep;
+                SmuSweepRangeScript script = range as SmuSweepRangeScript ?? new SmuSweepRangeScript();
+                Pack(package, Primary + "Start", i, script.StartScript, range.Start);
+                Pack(package, Primary + "Stop", i, script.StopScript, range.Stop);
+                Pack(package, Primary + "Compliance", i, script.ComplianceScript, range.Compliance);
+                package.AddParameter(Primary + "PowerCompliance", i, range.PowerCompliance.Value);
+            }
+
+            SmuSecondarySweepSetup secondary = Sweep.Secondary.Sweep;
+            package.AddParameter(Secondary + "Start", 0, secondary.Start.Value);
+            package.AddParameter(Secondary + "Stop", 0, secondary.Stop.Value);
+            package.AddParameter(Secondary + "Step", 0, secondary.StepWidth.Value);
+            package.AddParameter(Secondary + "Compliance", 0, secondary.Compliance.Value);
+            package.AddParameter(Secondary + "PowerCompliance", 0, secondary.PowerCompliance.Value);
+
+            for (int i = 0; i < Bias.Sequence.Count; ++i) {
+                SmuIvBiasSetup bias = Bias.Sequence[i] as SmuIvBiasSetup;
+                if (bias != null) {
+                    package.AddParameter(BiasKey + "SourceMode", i, bias.Bias.SourceMode.Name);
+                    package.AddParameter(BiasKey + "Source", i, bias.Bias.Source.Value);
+                    package.AddParameter(BiasKey + "Compliance", i, bias.Bias.Compliance.Value);
+                }
+            }
+
+            Timing.Pack(package);
+            Pack(package, Adc + "Auto.Coeff", 0, HsAdcAuto.CoeffScript, HsAdcAuto.Coeff);
+            Pack(package, Adc + "Manual.Coeff", 0, HsAdcManual.CoeffScript, HsAdcManual.Coeff);
+            Pack(package, Adc + "Plc.Coeff", 0, HsAdcPlc.CoeffScript, HsAdcPlc.Coeff);
+            Port.Pack(package);
+            Spgu.Pack(package);
+        }
+
+        // Into the ranges, biases and ports the rows made, by position; port units translated.
+        public void Unpack(IParameterPack package, TranslationSet translations)
+        {
+            Throw.ForNull(package);
+            Throw.ForNull(translations);
+            PrimaryMultiChannelIvSweepSetup primary = Sweep.Primary;
+            IDescriptor found;
+            if ((found = SweepMode.FindInLoci(ReadString(package, Primary + "Locus", 0))) != null) primary.Locus = found;
+            if ((found = SweepScale.FindInSet(ReadString(package, Primary + "Scale", 0))) != null) primary.Scale = found;
+            Unpack(package, Primary + "StepCount", 0, null, v => primary.StepCount = v);
+            for (int i = 0; i < primary.Sequence.Count; ++i) {
+                SmuSweepRangeScript range = primary.Sequence[i].Sweep as SmuSweepRangeScript;
+                if (range != null) {
+                    Unpack(package, Primary + "Start", i, t => range.StartScript = t, v => range.Start = v);
+                    Unpack(package, Primary + "Stop", i, t => range.StopScript = t, v => range.Stop = v);
+                    Unpack(package, Primary + "Compliance", i, t => range.ComplianceScript = t, v => range.Compliance = v);
+                    Unpack(package, Primary + "PowerCompliance", i, null, v => range.PowerComplianceIO = v.Value);
+                }
+            }
+
+            SmuSecondarySweepSetup secondary = Sweep.Secondary.Sweep;
+            Unpack(package, Secondary + "Start", 0, null, v => secondary.Start = v);
+            Unpack(package, Secondary + "Stop", 0, null, v => secondary.Stop = v);
+            Unpack(package, Secondary + "Step", 0, null, v => secondary.StepWidth = v);
+            Unpack(package, Secondary + "Compliance", 0, null, v => secondary.Compliance = v);
+            Unpack(package, Secondary + "PowerCompliance", 0, null, v => secondary.PowerComplianceIO = v.Value);
+
+            for (int i = 0; i < Bias.Sequence.Count; ++i) {
+                SmuIvBiasSetup bias = Bias.Sequence[i] as SmuIvBiasSetup;
+                if (bias != null) {
+                    if ((found = BiasSourceMode.FindInSet(ReadString(package, BiasKey + "SourceMode", i))) != null) bias.Bias.SourceMode = found;
+                    Unpack(package, BiasKey + "Source", i, null, v => bias.Bias.Source = v);
+                    Unpack(package, BiasKey + "Compliance", i, null, v => bias.Bias.Compliance = v);
+                }
+            }
+
+            Timing.Unpack(package);
+            Unpack(package, Adc + "Auto.Coeff", 0, t => HsAdcAuto.CoeffScript = t, v => HsAdcAuto.Coeff = v);
+            Unpack(package, Adc + "Manual.Coeff", 0, t => HsAdcManual.CoeffScript = t, v => HsAdcManual.Coeff = v);
+            Unpack(package, Adc + "Plc.Coeff", 0, t => HsAdcPlc.CoeffScript = t, v => HsAdcPlc.Coeff = v);
+            Port.Unpack(package, translations);
+            Spgu.Unpack(package);
+        }
+
+        // Rows into ranges (VAR1), secondary (VAR2), biases (CONST), monitors and ports (all). Items
+        // are kept by unit, else by position; ports only while their unit text stays.
+        internal void ApplyChannels()
+        {
+            SmuIvSweepRangeSetupSequence ranges = Sweep.Primary.Sequence;
+            SmuSecondarySweepSetup secondary = Sweep.Secondary.Sweep;
+            object[] oldRanges = ranges.SetupSequenceIO, oldBiases = Bias.Sequence.SetupSequenceIO;
+            object[] oldMonitors = Monitor.Sequence.SetupSequenceIO, oldPorts = Port.Sequence.SetupSequenceIO;
+            ranges.Clear();
+            Bias.Sequence.Clear();
+            Monitor.Sequence.Clear();
+            Port.Sequence.Clear();
+            secondary.Enabled = false;
+
+            foreach (ChannelUnitDefinition channel in Channels) {
+                SmuDescriptor unit = channel.Unit;
+                bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
+                switch (channel.Function) {
+                    case ChannelUnitDefinition.ChannelFunction.VAR1:
+                        SmuIvSweepRangeSetup range = Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, r => r.Sweep.SmuDscr.Equals(unit), ranges.Add);
+                        if (range == null) ranges.Add(range = new SmuIvSweepRangeSetup(new SmuSweepRangeScript()));
+                        range.Sweep.SmuDscr = unit;
+                        range.Sweep.DatumName = channel.DatumName;
+                        range.Effective = v ? SmuIvSweepRangeSetup.SetupSwitch.V : SmuIvSweepRangeSetup.SetupSwitch.I;
+                        break;
+                    case ChannelUnitDefinition.ChannelFunction.VAR2:
+                        secondary.Enabled = true;
+                        secondary.SmuDscr = unit;
+                        secondary.DatumName = channel.DatumName;
+                        Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.V : SecondaryIvSweepSetup.SetupSwitch.I;
+                        break;
+                    case ChannelUnitDefinition.ChannelFunction.CONST:
+                        SmuIvBiasSetup bias = Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit), Bias.Sequence.Add)
+                            ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
+                        bias.Bias.SmuDscr = unit;
+                        bias.Bias.DatumName = channel.DatumName;
+                        bias.Effective = v ? SmuIvBiasSetup.SetupSwitch.V : SmuIvBiasSetup.SetupSwitch.I;
+                        bias.Dependent = false;
+                        break;
+                }
+                SmuIvMonitorSetup item = Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, m => m.SmuDscr.Equals(unit), Monitor.Sequence.Add)
+                    ?? (SmuIvMonitorSetup)Monitor.Sequence.Add(context, unit);
+                item.SmuDscr = unit;
+                item.VName = channel.VName;
+                item.IName = channel.IName;
+
+                SmuPortScript smuPort = Take<SmuPortScript>(oldPorts, -1,
+                    p => string.Equals(p.SmuDscrScript ?? p.SmuDscr.Name, channel.UnitIO, StringComparison.OrdinalIgnoreCase), Port.Sequence.Add)
+                    ?? (SmuPortScript)Port.Sequence.Add(context, unit);
+                smuPort.SmuDscr = unit;
+                smuPort.SmuDscrScript = channel.UnitScript;
+            }
+        }
+
+        // Sweep, bias and monitor names, then the time stamp and index columns.
+        protected override void CollectDatumNames(IList<string> names)
+        {
+            base.CollectDatumNames(names);
+            for (int i = 0; i < Monitor.Sequence.Count; ++i) {
+                SmuIvMonitorSetup item = Monitor.Sequence[i] as SmuIvMonitorSetup;
+                if (item != null) {
+                    names.Add(item.VName);
+                    names.Add(item.IName);
+                }
+            }
+            names.Add(Monitor.TimeStampName);
+            names.Add(Sweep.IndexName);
+        }
+
+        // VAR1 on SMU1 (V1/I1), optionally CONST on SMU2 (V2/I2); then applied.
+        private void SetDefaultChannels(bool withConstant)
+        {
+            Channels.Clear();
+            Channels.Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU1"), "V1", "I1",
+                ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.VAR1));
+            if (withConstant) {
+                Channels.Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU2"), "V2", "I2",
+                    ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.CONST));
+            }
+            ApplyChannels();
+        }
+
+        // Takes once and adds the old item matching, else the one at the position; or null.
+        private static T Take<T>(object[] items, int position, Predicate<T> match, Action<T> add) where T : class
+        {
+            int found = Array.FindIndex(items, o => o is T && match((T)o));
+            if (found < 0 && position >= 0 && position < items.Length && items[position] is T) {
+                found = position;
+            }
+            if (found < 0) {
+                return null;
+            }
+            T item = (T)items[found];
+            items[found] = null;
+            add(item);
+            return item;
+        }
+
+        private static void Pack(IParameterPack package, string name, int index, string script, IQualifiedDouble value)
+        {
+            if (script != null) {
+                package.AddParameter(name, index, script);
+            } else {
+                package.AddParameter(name, index, value.Value);
+            }
+        }
+
+        // Text to the script (if any), a number to the value; missing leaves both.
+        private static void Unpack(IParameterPack package, string name, int index, Action<string> script, Action<IQualifiedDouble> value)
+        {
+            Parameter parameter = package.Parameters[name, index];
+            string text;
+            if (parameter == null) {
+                return;
+            }
+            parameter.GetValue(out text);
+            if (text == null) {
+                double number;
+                parameter.GetValue(out number);
+                value(new FullScaleQualifiedDouble(number));
+            } else if (script != null) {
+                script(text);
+            }
+        }
+
+        private static string ReadString(IParameterPack package, string name, int index)
+        {
+            string text = null;
+            Parameter parameter = package.Parameters[name, index];
+            if (parameter != null) {
+                parameter.GetValue(out text);
+            }
+            return text ?? string.Empty;
+        }
+    }
+
+    /// <summary>Sweep range of one VAR1 channel; start, stop and compliance take a value or a script (a value clears it).</summary>
+    [XmlRoot("SmuSweepRangeScript", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix")]
+    public class SmuSweepRangeScript : SmuSweepRangeSetup, IScript
+    {
+        public SmuSweepRangeScript() { }
+
+        protected SmuSweepRangeScript(SmuSweepRangeScript x)
+            : base(x)
+        {
+            StartScript = x.StartScript;
+            StopScript = x.StopScript;
+            ComplianceScript = x.ComplianceScript;
+        }
+
+        [XmlIgnore]
+        public override IQualifiedDouble Start { get { return base.Start; } set { base.Start = value; StartScript = null; } }
+
+        public string StartScript { get; set; }
+
+        [XmlIgnore]
+        public override IQualifiedDouble Stop { get { return base.Stop; } set { base.Stop = value; StopScript = null; } }
+
+        public string StopScript { get; set; }
+
+        [XmlIgnore]
+        public override IQualifiedDouble Compliance { get { return base.Compliance; } set { base.Compliance = value; ComplianceScript = null; } }
+
+        public string ComplianceScript { get; set; }
+
+        public override object Clone()
+        {
+            return new SmuSweepRangeScript(this);
+        }
+
+        // Writes through base so the scripts stay.
+        public void Evaluate(IScriptContext context)
+        {
+            Throw.ForNull(context);
+            if (StartScript != null) base.Start = context.EvaluateAsNumeric(StartScript);
+            if (StopScript != null) base.Stop = context.EvaluateAsNumeric(StopScript);
+            if (ComplianceScript != null) base.Compliance = context.EvaluateAsNumeric(ComplianceScript);
+        }
+    }
+}
