@@ -70,12 +70,21 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         }
 
         /// <summary>
-        /// The unit as saved: its script when one is pending, otherwise its name.
+        /// The unit as saved: its script when one is pending, otherwise its name (the virtual unit's
+        /// name reads back as the virtual unit, not as a script).
         /// </summary>
         public string UnitIO
         {
             get { return port.SmuDscrScript ?? port.SmuDscr.ToString(); }
-            set { port.SmuDscrScript = value; }
+            set
+            {
+                SmuDescriptor none = SmuDescriptor.CreateVirtual();
+                if (value == none.Name) {
+                    port.SmuDscr = none;
+                } else {
+                    port.SmuDscrScript = value;
+                }
+            }
         }
 
         public string VName

@@ -94,6 +94,7 @@ namespace LormeTix.Tests
             AddRow(setup, 2, Role.CONST);
             AddRow(setup, 3, Role.VAR2);
             AddRow(setup, 4, Role.VAR1P);
+            Channels(setup).Add(new ChannelUnitDefinition(SmuDescriptor.CreateVirtual(), "V9", "I9", Mode.V, Role.CONST));
             setup.AssignChannelsForMeasurement();
             var f = setup.Function;
             f.PrimarySweep.StartScript = "VS";
@@ -109,7 +110,8 @@ namespace LormeTix.Tests
             back.Import(package);
 
             var g = back.Function;
-            Assert.Equal(4, Channels(back).Count);
+            Assert.Equal(5, Channels(back).Count);
+            Assert.Null(Channels(back)[4].UnitScript);
             Assert.Equal("VS", g.PrimarySweep.StartScript);
             Assert.True(g.PrimarySweep.Synchronous.Enabled);
             Assert.Equal("OFS", g.PrimarySweep.Synchronous.OffsetScript);
