@@ -125,6 +125,19 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             return new ChannelUnitDefinition(this);
         }
 
+        /// <summary>
+        /// Table of a new function: VAR1 on SMU1 (V1/I1) and, with a constant, CONST on SMU2 (V2/I2).
+        /// </summary>
+        internal static List<ChannelUnitDefinition> CreateDefaultTable(bool withConstant)
+        {
+            List<ChannelUnitDefinition> channels = new List<ChannelUnitDefinition>();
+            channels.Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU1"), "V1", "I1", ChannelMode.V, ChannelFunction.VAR1));
+            if (withConstant) {
+                channels.Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU2"), "V2", "I2", ChannelMode.V, ChannelFunction.CONST));
+            }
+            return channels;
+        }
+
         public void Evaluate(IScriptContext context)
         {
             port.Evaluate(context);

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Xml.Serialization;
 
 using Agilent.B1500.DataModels;
@@ -45,7 +44,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             hsAdcManual = new HsAdcManualAveragingScript();
             hsAdcPlc = new HsAdcPlcAveragingScript();
             monitor = new IvListSweepMonitorSetup(new MonitorScriptSequence());
-            channels = DefaultChannels();
+            channels = ChannelUnitDefinition.CreateDefaultTable(true);
         }
 
         protected IvListSweepScriptFunction(IvListSweepScriptFunction x) : base(x)
@@ -72,14 +71,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             IvListSweepScriptFunction function = new IvListSweepScriptFunction(context);
             function.channels.RemoveAll(c => c.Function != ChannelUnitDefinition.ChannelFunction.VAR1);
             return function;
-        }
-
-        private static List<ChannelUnitDefinition> DefaultChannels()
-        {
-            return new List<ChannelUnitDefinition> {
-                new ChannelUnitDefinition(SmuDescriptor.Parse("SMU1"), "V1", "I1", ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.VAR1),
-                new ChannelUnitDefinition(SmuDescriptor.Parse("SMU2"), "V2", "I2", ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.CONST)
-            };
         }
 
         [XmlIgnore]
@@ -170,7 +161,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             hsAdcPlc.Preset();
             monitor.Sequence.Clear();
             channels.Clear();
-            channels.AddRange(DefaultChannels());
+            channels.AddRange(ChannelUnitDefinition.CreateDefaultTable(true));
         }
 
         /// <summary>
@@ -233,7 +224,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
             SmuSecondaryListSweepSetup secondary = sweep.Secondary.Sweep;
             for (int i = 0; i < secondary.Sources.Length; i++) {
-                package.AddParameter("Measurement.Secondary.Sources", i, FormatList(secondary.Sources[i]));
+                package.AddParameter("Measurement.Secondary.Sources", i, ScriptParameter.FormatList(secondary.Sources[i]));
             }
             package.AddParameter("Measurement.Secondary.Compliance", 0, secondary.Compliance.Value);
 
@@ -247,9 +238,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
             timing.Pack(package);
             hrAdc.Pack(package);
-            PackCoeff(package, "Measurement.Adc.HighSpeed.Auto", hsAdcAuto.CoeffScript, hsAdcAuto.Coeff);
-            PackCoeff(package, "Measurement.Adc.HighSpeed.Manual", hsAdcManual.CoeffScript, hsAdcManual.Coeff);
-            PackCoeff(package, "Measurement.Adc.HighSpeed.Plc", hsAdcPlc.CoeffScript, hsAdcPlc.Coeff);
+            ScriptParameter.PackHsAdc(package, hsAdcAuto, hsAdcManual, hsAdcPlc);
 
             for (int i = 0; i < monitor.Sequence.Count; i++) {
                 SmuIvMonitorSetup unit = monitor.Sequence[i] as SmuIvMonitorSetup;
@@ -285,35 +274,28 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 for (int i = 0; i < rows.Length; i++) {
                     string text;
                     package.Parameters[rows[i]].GetValue(out text);
-                    sources[i] = ParseList(text);
+                    sources[i] = ScriptParameter.ParseList(text);
+                    if (sources[i] == null) {
+                        throw new FormatException(text);
+                    }
                 }
                 secondary.Sources = sources;
             }
-            Parameter parameter = package.Parameters["Measurement.Secondary.Compliance"];
-            if (parameter != null) {
-                double value;
-                parameter.GetValue(out value);
-                secondary.Compliance = new FullScaleQualifiedDouble(value);
-            }
+            ScriptParameter.Unpack(package, "Measurement.Secondary.Compliance", 0, null, v => secondary.Compliance = v);
 
             count = package.Parameters.IndicesOf("Measurement.Bias.Source").Length;
             Resize(bias.Sequence, count, () => bias.Sequence.Add(context, SmuDescriptor.CreateVirtual()));
             for (int i = 0; i < count; i++) {
                 SmuIvBiasSetup item = bias.Sequence[i] as SmuIvBiasSetup;
                 if (item != null) {
-                    item.Bias.Source = ReadDouble(package, "Measurement.Bias.Source", i, item.Bias.Source);
-                    item.Bias.Compliance = ReadDouble(package, "Measurement.Bias.Compliance", i, item.Bias.Compliance);
+                    ScriptParameter.Unpack(package, "Measurement.Bias.Source", i, null, v => item.Bias.Source = v);
+                    ScriptParameter.Unpack(package, "Measurement.Bias.Compliance", i, null, v => item.Bias.Compliance = v);
                 }
             }
 
             timing.Unpack(package);
             hrAdc.Unpack(package);
-            string script = UnpackCoeff(package, "Measurement.Adc.HighSpeed.Auto", hsAdcAuto);
-            if (script != null) hsAdcAuto.CoeffScript = script;
-            script = UnpackCoeff(package, "Measurement.Adc.HighSpeed.Manual", hsAdcManual);
-            if (script != null) hsAdcManual.CoeffScript = script;
-            script = UnpackCoeff(package, "Measurement.Adc.HighSpeed.Plc", hsAdcPlc);
-            if (script != null) hsAdcPlc.CoeffScript = script;
+            ScriptParameter.UnpackHsAdc(package, hsAdcAuto, hsAdcManual, hsAdcPlc);
 
             int[] units = package.Parameters.IndicesOf("Measurement.Monitor.Unit");
             Resize(monitor.Sequence, units.Length, () => monitor.Sequence.Add(context, SmuDescriptor.CreateVirtual()));
@@ -347,62 +329,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             } catch (ArgumentException) {
                 return false;
             }
-        }
-
-        private static void PackCoeff(IParameterPack package, string name, string script, IQualifiedDouble coeff)
-        {
-            if (script != null) {
-                package.AddParameter(name, 0, script);
-            } else {
-                package.AddParameter(name, 0, coeff.Value);
-            }
-        }
-
-        // Sets a packed number as the coefficient (dropping the script); gives a packed script back.
-        private static string UnpackCoeff(IParameterPack package, string name, AdcCoefficientSetup adc)
-        {
-            Parameter parameter = package.Parameters[name];
-            if (parameter == null) {
-                return null;
-            }
-            string script = null;
-            parameter.GetValue(ref script);
-            if (script == null) {
-                adc.Coeff = ReadDouble(package, name, 0, adc.Coeff);
-            }
-            return script;
-        }
-
-        private static IQualifiedDouble ReadDouble(IParameterPack package, string name, int index, IQualifiedDouble current)
-        {
-            Parameter parameter = package.Parameters[name, index];
-            double value = current.Value;
-            if (parameter != null) {
-                parameter.GetValue(ref value);
-            }
-            return new FullScaleQualifiedDouble(value);
-        }
-
-        private static string FormatList(double[] values)
-        {
-            string[] texts = new string[values.Length];
-            for (int i = 0; i < texts.Length; i++) {
-                texts[i] = values[i].ToString("R", CultureInfo.InvariantCulture);
-            }
-            return string.Join(",", texts);
-        }
-
-        private static double[] ParseList(string text)
-        {
-            if (string.IsNullOrEmpty(text)) {
-                return new double[0];
-            }
-            string[] texts = text.Split(',');
-            double[] values = new double[texts.Length];
-            for (int i = 0; i < values.Length; i++) {
-                values[i] = double.Parse(texts[i], NumberStyles.Float, CultureInfo.InvariantCulture);
-            }
-            return values;
         }
     }
 }

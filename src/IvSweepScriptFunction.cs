@@ -264,9 +264,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
             timing.Pack(package);
             hrAdc.Pack(package);
-            PackCoeff(package, "Auto", hsAdcAuto.CoeffScript, hsAdcAuto.Coeff);
-            PackCoeff(package, "Manual", hsAdcManual.CoeffScript, hsAdcManual.Coeff);
-            PackCoeff(package, "Plc", hsAdcPlc.CoeffScript, hsAdcPlc.Coeff);
+            ScriptParameter.PackHsAdc(package, hsAdcAuto, hsAdcManual, hsAdcPlc);
 
             for (int i = 0; i < monitor.Sequence.Count; ++i) {
                 SmuIvMonitorSetup item = monitor.Sequence[i] as SmuIvMonitorSetup;
@@ -291,12 +289,11 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             }
 
             SmuSecondarySweepSetup secondary = Sweep.Secondary.Sweep;
-            double value;
-            if (ReadDouble(package, "Measurement.Secondary.Start", 0, out value)) secondary.Start = new FullScaleQualifiedDouble(value);
-            if (ReadDouble(package, "Measurement.Secondary.Stop", 0, out value)) secondary.Stop = new FullScaleQualifiedDouble(value);
-            if (ReadDouble(package, "Measurement.Secondary.Step", 0, out value)) secondary.StepWidth = new FullScaleQualifiedDouble(value);
-            if (ReadDouble(package, "Measurement.Secondary.Compliance", 0, out value)) secondary.Compliance = new FullScaleQualifiedDouble(value);
-            if (ReadDouble(package, "Measurement.Secondary.PowerCompliance", 0, out value)) secondary.PowerCompliance = new FullScaleQualifiedDouble(value);
+            ScriptParameter.Unpack(package, "Measurement.Secondary.Start", 0, null, v => secondary.Start = v);
+            ScriptParameter.Unpack(package, "Measurement.Secondary.Stop", 0, null, v => secondary.Stop = v);
+            ScriptParameter.Unpack(package, "Measurement.Secondary.Step", 0, null, v => secondary.StepWidth = v);
+            ScriptParameter.Unpack(package, "Measurement.Secondary.Compliance", 0, null, v => secondary.Compliance = v);
+            ScriptParameter.Unpack(package, "Measurement.Secondary.PowerCompliance", 0, null, v => secondary.PowerCompliance = v);
 
             Translation units = translations["Measurement.Bias.Unit"];
             Bias.Sequence.Clear();
@@ -307,15 +304,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 package.Parameters["Measurement.Bias.SourceMode", index].GetValue(out mode);
                 IDescriptor found = mode == null ? null : BiasSourceMode.FindInSet(mode);
                 if (found != null) bias.Bias.SourceMode = found;
-                if (ReadDouble(package, "Measurement.Bias.Source", index, out value)) bias.Bias.Source = new FullScaleQualifiedDouble(value);
-                if (ReadDouble(package, "Measurement.Bias.Compliance", index, out value)) bias.Bias.Compliance = new FullScaleQualifiedDouble(value);
+                ScriptParameter.Unpack(package, "Measurement.Bias.Source", index, null, v => bias.Bias.Source = v);
+                ScriptParameter.Unpack(package, "Measurement.Bias.Compliance", index, null, v => bias.Bias.Compliance = v);
             }
 
             timing.Unpack(package);
             hrAdc.Unpack(package);
-            UnpackCoeff(package, "Auto", hsAdcAuto, delegate(string t) { hsAdcAuto.CoeffScript = t; });
-            UnpackCoeff(package, "Manual", hsAdcManual, delegate(string t) { hsAdcManual.CoeffScript = t; });
-            UnpackCoeff(package, "Plc", hsAdcPlc, delegate(string t) { hsAdcPlc.CoeffScript = t; });
+            ScriptParameter.UnpackHsAdc(package, hsAdcAuto, hsAdcManual, hsAdcPlc);
 
             units = translations["Measurement.Monitor.Unit"];
             monitor.Sequence.Clear();
@@ -364,24 +359,16 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.SV : SecondaryIvSweepSetup.SetupSwitch.SI;
                         break;
                     default:
-                        SmuIvBiasSetup bias = Reuse<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit));
-                        if (bias == null) {
-                            bias = (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
-                        } else {
-                            Bias.Sequence.Add(bias);
-                        }
+                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit), Bias.Sequence.Add)
+                            ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
                         bias.Bias.SmuDscr = unit;
                         bias.Bias.DatumName = channel.DatumName;
                         bias.Effective = v ? SmuIvBiasSetup.SetupSwitch.SV : SmuIvBiasSetup.SetupSwitch.SI;
                         bias.Dependent = false;
                         break;
                 }
-                SmuIvMonitorSetup item = Reuse<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, m => m.SmuDscr.Equals(unit));
-                if (item == null) {
-                    item = (SmuIvMonitorSetup)monitor.Sequence.Add(context, unit);
-                } else {
-                    monitor.Sequence.Add(item);
-                }
+                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, m => m.SmuDscr.Equals(unit), monitor.Sequence.Add)
+                    ?? (SmuIvMonitorSetup)monitor.Sequence.Add(context, unit);
                 item.SmuDscr = unit;
                 item.VName = channel.VName;
                 item.IName = channel.IName;
@@ -403,31 +390,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             names.Add(Sweep.IndexName);
         }
 
-        // Default table: VAR1 on SMU1 (V1/I1), and with constants CONST on SMU2 (V2/I2).
         private void SetDefaultChannels(bool withConstant)
         {
-            channels.Clear();
-            channels.Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU1"), "V1", "I1",
-                ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.VAR1));
-            if (withConstant) {
-                channels.Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU2"), "V2", "I2",
-                    ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.CONST));
-            }
-        }
-
-        // Takes the old item matching the unit, else the one at the position; each is taken once.
-        private static T Reuse<T>(object[] items, int position, Predicate<T> match) where T : class
-        {
-            int found = Array.FindIndex(items, o => o is T && match((T)o));
-            if (found < 0 && position < items.Length && items[position] is T) {
-                found = position;
-            }
-            if (found < 0) {
-                return null;
-            }
-            T item = (T)items[found];
-            items[found] = null;
-            return item;
+            channels = ChannelUnitDefinition.CreateDefaultTable(withConstant);
         }
 
         private SmuDescriptor ReadUnit(IParameterPack package, string name, int index, Translation translation)
@@ -440,45 +405,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 // A unit named by a script is known only after evaluation.
                 return SmuDescriptor.CreateVirtual();
             }
-        }
-
-        private static void PackCoeff(IParameterPack package, string mode, string script, IQualifiedDouble value)
-        {
-            string name = "Measurement.Adc.HighSpeed." + mode + ".Coeff";
-            if (script != null) {
-                package.AddParameter(name, 0, script);
-            } else {
-                package.AddParameter(name, 0, value.Value);
-            }
-        }
-
-        // A text parameter becomes the script, a number the coefficient.
-        private static void UnpackCoeff(IParameterPack package, string mode, AdcCoefficientSetup setup, Action<string> setScript)
-        {
-            Parameter parameter = package.Parameters["Measurement.Adc.HighSpeed." + mode + ".Coeff"];
-            if (parameter == null) {
-                return;
-            }
-            string script;
-            parameter.GetValue(out script);
-            if (script != null) {
-                setScript(script);
-            } else {
-                double value;
-                parameter.GetValue(out value);
-                setup.Coeff = new FullScaleQualifiedDouble(value);
-            }
-        }
-
-        private static bool ReadDouble(IParameterPack package, string name, int index, out double value)
-        {
-            Parameter parameter = package.Parameters[name, index];
-            value = 0.0;
-            if (parameter == null) {
-                return false;
-            }
-            parameter.GetValue(out value);
-            return true;
         }
     }
 }

@@ -31,7 +31,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         }
 
         private const string Primary = "Measurement.Primary.", Secondary = "Measurement.Secondary.";
-        private const string BiasKey = "Measurement.Bias.", Adc = "Measurement.Adc.HighSpeed.";
+        private const string BiasKey = "Measurement.Bias.";
 
         private readonly ISetupContext context;
 
@@ -161,9 +161,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             for (int i = 0; i < primary.Sequence.Count; ++i) {
                 SmuSweepRangeSetup range = primary.Sequence[i].Sweep;
                 SmuSweepRangeScript script = range as SmuSweepRangeScript ?? new SmuSweepRangeScript();
-                Pack(package, Primary + "Start", i, script.StartScript, range.Start);
-                Pack(package, Primary + "Stop", i, script.StopScript, range.Stop);
-                Pack(package, Primary + "Compliance", i, script.ComplianceScript, range.Compliance);
+                ScriptParameter.Pack(package, Primary + "Start", i, script.StartScript, range.Start);
+                ScriptParameter.Pack(package, Primary + "Stop", i, script.StopScript, range.Stop);
+                ScriptParameter.Pack(package, Primary + "Compliance", i, script.ComplianceScript, range.Compliance);
                 package.AddParameter(Primary + "PowerCompliance", i, range.PowerCompliance.Value);
             }
 
@@ -184,9 +184,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             }
 
             Timing.Pack(package);
-            Pack(package, Adc + "Auto.Coeff", 0, HsAdcAuto.CoeffScript, HsAdcAuto.Coeff);
-            Pack(package, Adc + "Manual.Coeff", 0, HsAdcManual.CoeffScript, HsAdcManual.Coeff);
-            Pack(package, Adc + "Plc.Coeff", 0, HsAdcPlc.CoeffScript, HsAdcPlc.Coeff);
+            ScriptParameter.PackHsAdc(package, HsAdcAuto, HsAdcManual, HsAdcPlc);
             Port.Pack(package);
             Spgu.Pack(package);
         }
@@ -200,37 +198,35 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             IDescriptor found;
             if ((found = SweepMode.FindInLoci(ReadString(package, Primary + "Locus", 0))) != null) primary.Locus = found;
             if ((found = SweepScale.FindInSet(ReadString(package, Primary + "Scale", 0))) != null) primary.Scale = found;
-            Unpack(package, Primary + "StepCount", 0, null, v => primary.StepCount = v);
+            ScriptParameter.Unpack(package, Primary + "StepCount", 0, null, v => primary.StepCount = v);
             for (int i = 0; i < primary.Sequence.Count; ++i) {
                 SmuSweepRangeScript range = primary.Sequence[i].Sweep as SmuSweepRangeScript;
                 if (range != null) {
-                    Unpack(package, Primary + "Start", i, t => range.StartScript = t, v => range.Start = v);
-                    Unpack(package, Primary + "Stop", i, t => range.StopScript = t, v => range.Stop = v);
-                    Unpack(package, Primary + "Compliance", i, t => range.ComplianceScript = t, v => range.Compliance = v);
-                    Unpack(package, Primary + "PowerCompliance", i, null, v => range.PowerComplianceIO = v.Value);
+                    ScriptParameter.Unpack(package, Primary + "Start", i, t => range.StartScript = t, v => range.Start = v);
+                    ScriptParameter.Unpack(package, Primary + "Stop", i, t => range.StopScript = t, v => range.Stop = v);
+                    ScriptParameter.Unpack(package, Primary + "Compliance", i, t => range.ComplianceScript = t, v => range.Compliance = v);
+                    ScriptParameter.Unpack(package, Primary + "PowerCompliance", i, null, v => range.PowerComplianceIO = v.Value);
                 }
             }
 
             SmuSecondarySweepSetup secondary = Sweep.Secondary.Sweep;
-            Unpack(package, Secondary + "Start", 0, null, v => secondary.Start = v);
-            Unpack(package, Secondary + "Stop", 0, null, v => secondary.Stop = v);
-            Unpack(package, Secondary + "Step", 0, null, v => secondary.StepWidth = v);
-            Unpack(package, Secondary + "Compliance", 0, null, v => secondary.Compliance = v);
-            Unpack(package, Secondary + "PowerCompliance", 0, null, v => secondary.PowerComplianceIO = v.Value);
+            ScriptParameter.Unpack(package, Secondary + "Start", 0, null, v => secondary.Start = v);
+            ScriptParameter.Unpack(package, Secondary + "Stop", 0, null, v => secondary.Stop = v);
+            ScriptParameter.Unpack(package, Secondary + "Step", 0, null, v => secondary.StepWidth = v);
+            ScriptParameter.Unpack(package, Secondary + "Compliance", 0, null, v => secondary.Compliance = v);
+            ScriptParameter.Unpack(package, Secondary + "PowerCompliance", 0, null, v => secondary.PowerComplianceIO = v.Value);
 
             for (int i = 0; i < Bias.Sequence.Count; ++i) {
                 SmuIvBiasSetup bias = Bias.Sequence[i] as SmuIvBiasSetup;
                 if (bias != null) {
                     if ((found = BiasSourceMode.FindInSet(ReadString(package, BiasKey + "SourceMode", i))) != null) bias.Bias.SourceMode = found;
-                    Unpack(package, BiasKey + "Source", i, null, v => bias.Bias.Source = v);
-                    Unpack(package, BiasKey + "Compliance", i, null, v => bias.Bias.Compliance = v);
+                    ScriptParameter.Unpack(package, BiasKey + "Source", i, null, v => bias.Bias.Source = v);
+                    ScriptParameter.Unpack(package, BiasKey + "Compliance", i, null, v => bias.Bias.Compliance = v);
                 }
             }
 
             Timing.Unpack(package);
-            Unpack(package, Adc + "Auto.Coeff", 0, t => HsAdcAuto.CoeffScript = t, v => HsAdcAuto.Coeff = v);
-            Unpack(package, Adc + "Manual.Coeff", 0, t => HsAdcManual.CoeffScript = t, v => HsAdcManual.Coeff = v);
-            Unpack(package, Adc + "Plc.Coeff", 0, t => HsAdcPlc.CoeffScript = t, v => HsAdcPlc.Coeff = v);
+            ScriptParameter.UnpackHsAdc(package, HsAdcAuto, HsAdcManual, HsAdcPlc);
             Port.Unpack(package, translations);
             Spgu.Unpack(package);
         }
@@ -254,7 +250,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
                 switch (channel.Function) {
                     case ChannelUnitDefinition.ChannelFunction.VAR1:
-                        SmuIvSweepRangeSetup range = Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, r => r.Sweep.SmuDscr.Equals(unit), ranges.Add);
+                        SmuIvSweepRangeSetup range = ScriptParameter.Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, r => r.Sweep.SmuDscr.Equals(unit), ranges.Add);
                         if (range == null) ranges.Add(range = new SmuIvSweepRangeSetup(new SmuSweepRangeScript()));
                         range.Sweep.SmuDscr = unit;
                         range.Sweep.DatumName = channel.DatumName;
@@ -267,7 +263,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.V : SecondaryIvSweepSetup.SetupSwitch.I;
                         break;
                     case ChannelUnitDefinition.ChannelFunction.CONST:
-                        SmuIvBiasSetup bias = Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit), Bias.Sequence.Add)
+                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit), Bias.Sequence.Add)
                             ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
                         bias.Bias.SmuDscr = unit;
                         bias.Bias.DatumName = channel.DatumName;
@@ -275,13 +271,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         bias.Dependent = false;
                         break;
                 }
-                SmuIvMonitorSetup item = Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, m => m.SmuDscr.Equals(unit), Monitor.Sequence.Add)
+                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, m => m.SmuDscr.Equals(unit), Monitor.Sequence.Add)
                     ?? (SmuIvMonitorSetup)Monitor.Sequence.Add(context, unit);
                 item.SmuDscr = unit;
                 item.VName = channel.VName;
                 item.IName = channel.IName;
 
-                SmuPortScript smuPort = Take<SmuPortScript>(oldPorts, -1,
+                SmuPortScript smuPort = ScriptParameter.Take<SmuPortScript>(oldPorts, -1,
                     p => string.Equals(p.SmuDscrScript ?? p.SmuDscr.Name, channel.UnitIO, StringComparison.OrdinalIgnoreCase), Port.Sequence.Add)
                     ?? (SmuPortScript)Port.Sequence.Add(context, unit);
                 smuPort.SmuDscr = unit;
@@ -304,60 +300,11 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             names.Add(Sweep.IndexName);
         }
 
-        // VAR1 on SMU1 (V1/I1), optionally CONST on SMU2 (V2/I2); then applied.
+        // The default table, then applied.
         private void SetDefaultChannels(bool withConstant)
         {
-            Channels.Clear();
-            Channels.Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU1"), "V1", "I1",
-                ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.VAR1));
-            if (withConstant) {
-                Channels.Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU2"), "V2", "I2",
-                    ChannelUnitDefinition.ChannelMode.V, ChannelUnitDefinition.ChannelFunction.CONST));
-            }
+            Channels = ChannelUnitDefinition.CreateDefaultTable(withConstant);
             ApplyChannels();
-        }
-
-        // Takes once and adds the old item matching, else the one at the position; or null.
-        private static T Take<T>(object[] items, int position, Predicate<T> match, Action<T> add) where T : class
-        {
-            int found = Array.FindIndex(items, o => o is T && match((T)o));
-            if (found < 0 && position >= 0 && position < items.Length && items[position] is T) {
-                found = position;
-            }
-            if (found < 0) {
-                return null;
-            }
-            T item = (T)items[found];
-            items[found] = null;
-            add(item);
-            return item;
-        }
-
-        private static void Pack(IParameterPack package, string name, int index, string script, IQualifiedDouble value)
-        {
-            if (script != null) {
-                package.AddParameter(name, index, script);
-            } else {
-                package.AddParameter(name, index, value.Value);
-            }
-        }
-
-        // Text to the script (if any), a number to the value; missing leaves both.
-        private static void Unpack(IParameterPack package, string name, int index, Action<string> script, Action<IQualifiedDouble> value)
-        {
-            Parameter parameter = package.Parameters[name, index];
-            string text;
-            if (parameter == null) {
-                return;
-            }
-            parameter.GetValue(out text);
-            if (text == null) {
-                double number;
-                parameter.GetValue(out number);
-                value(new FullScaleQualifiedDouble(number));
-            } else if (script != null) {
-                script(text);
-            }
         }
 
         private static string ReadString(IParameterPack package, string name, int index)

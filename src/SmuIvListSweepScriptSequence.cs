@@ -1,5 +1,3 @@
-using System;
-using System.Globalization;
 using System.Xml.Serialization;
 
 using Agilent.B1500.DataModels;
@@ -89,12 +87,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public override void Pack(IParameterPack package, int index)
         {
             Throw.ForNull(package);
-            package.AddParameter("Measurement.Primary.Sources", index, sourcesScript ?? FormatSources(Sweep.Sources));
-            if (complianceScript != null) {
-                package.AddParameter("Measurement.Primary.Compliance", index, complianceScript);
-            } else {
-                package.AddParameter("Measurement.Primary.Compliance", index, Sweep.Compliance.Value);
-            }
+            package.AddParameter("Measurement.Primary.Sources", index, sourcesScript ?? ScriptParameter.FormatList(Sweep.Sources));
+            ScriptParameter.Pack(package, "Measurement.Primary.Compliance", index, complianceScript, Sweep.Compliance);
         }
 
         public override void Unpack(IParameterPack package, int index)
@@ -104,7 +98,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             if (parameter != null) {
                 string text = null;
                 parameter.GetValue(ref text);
-                double[] sources = ParseSources(text);
+                double[] sources = ScriptParameter.ParseList(text);
                 if (sources != null) {
                     Sweep.Sources = sources;
                     sourcesScript = null;
@@ -112,44 +106,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                     sourcesScript = text;
                 }
             }
-            parameter = package.Parameters["Measurement.Primary.Compliance", index];
-            if (parameter != null) {
-                string text = null;
-                parameter.GetValue(ref text);
-                if (text != null) {
-                    complianceScript = text;
-                } else {
-                    double value = Sweep.Compliance.Value;
-                    parameter.GetValue(ref value);
-                    Sweep.Compliance = new FullScaleQualifiedDouble(value);
-                    complianceScript = null;
-                }
-            }
-        }
-
-        private static string FormatSources(double[] sources)
-        {
-            string[] texts = new string[sources.Length];
-            for (int i = 0; i < texts.Length; ++i) {
-                texts[i] = sources[i].ToString("R", CultureInfo.InvariantCulture);
-            }
-            return string.Join(",", texts);
-        }
-
-        // Gives null when the text is not a list of numbers.
-        private static double[] ParseSources(string text)
-        {
-            if (text == null) {
-                return null;
-            }
-            string[] texts = text.Split(',');
-            double[] sources = new double[texts.Length];
-            for (int i = 0; i < texts.Length; ++i) {
-                if (!double.TryParse(texts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out sources[i])) {
-                    return null;
-                }
-            }
-            return sources;
+            ScriptParameter.Unpack(package, "Measurement.Primary.Compliance", index,
+                t => complianceScript = t, v => { Sweep.Compliance = v; complianceScript = null; });
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Xml.Serialization;
 
 using Agilent.B1500.DataModels;
@@ -114,10 +113,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public void Pack(IParameterPack package)
         {
             Throw.ForNull(package);
-            Pack(package, "Measurement.Synchronous.Offset", offsetScript, Offset);
-            Pack(package, "Measurement.Synchronous.Ratio", ratioScript, Ratio);
-            Pack(package, "Measurement.Synchronous.Compliance", complianceScript, Compliance);
-            Pack(package, "Measurement.Synchronous.PowerCompliance", powerComplianceScript, PowerCompliance);
+            ScriptParameter.Pack(package, "Measurement.Synchronous.Offset", 0, offsetScript, Offset);
+            ScriptParameter.Pack(package, "Measurement.Synchronous.Ratio", 0, ratioScript, Ratio);
+            ScriptParameter.Pack(package, "Measurement.Synchronous.Compliance", 0, complianceScript, Compliance);
+            ScriptParameter.Pack(package, "Measurement.Synchronous.PowerCompliance", 0, powerComplianceScript, PowerCompliance);
         }
 
         /// <summary>
@@ -126,42 +125,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public void Unpack(IParameterPack package)
         {
             Throw.ForNull(package);
-            string script;
-            double value;
-            if (Unpack(package, "Measurement.Synchronous.Offset", out script, out value)) {
-                if (script != null) OffsetScript = script; else Offset = new FullScaleQualifiedDouble(value);
-            }
-            if (Unpack(package, "Measurement.Synchronous.Ratio", out script, out value)) {
-                if (script != null) RatioScript = script; else Ratio = new FullScaleQualifiedDouble(value);
-            }
-            if (Unpack(package, "Measurement.Synchronous.Compliance", out script, out value)) {
-                if (script != null) ComplianceScript = script; else Compliance = new FullScaleQualifiedDouble(value);
-            }
-            if (Unpack(package, "Measurement.Synchronous.PowerCompliance", out script, out value)) {
-                if (script != null) PowerComplianceScript = script; else PowerCompliance = new FullScaleQualifiedDouble(value);
-            }
-        }
-
-        private static void Pack(IParameterPack package, string name, string script, IQualifiedDouble value)
-        {
-            if (script != null) {
-                package.AddParameter(name, 0, script);
-            } else {
-                package.AddParameter(name, 0, value.Value);
-            }
-        }
-
-        private static bool Unpack(IParameterPack package, string name, out string script, out double value)
-        {
-            Parameter parameter = package.Parameters[name];
-            script = null;
-            value = 0.0;
-            if (parameter == null) {
-                return false;
-            }
-            parameter.GetValue(out script);
-            parameter.GetValue(out value);
-            return true;
+            ScriptParameter.Unpack(package, "Measurement.Synchronous.Offset", 0, t => OffsetScript = t, v => Offset = v);
+            ScriptParameter.Unpack(package, "Measurement.Synchronous.Ratio", 0, t => RatioScript = t, v => Ratio = v);
+            ScriptParameter.Unpack(package, "Measurement.Synchronous.Compliance", 0, t => ComplianceScript = t, v => Compliance = v);
+            ScriptParameter.Unpack(package, "Measurement.Synchronous.PowerCompliance", 0, t => PowerComplianceScript = t, v => PowerCompliance = v);
         }
     }
 }
