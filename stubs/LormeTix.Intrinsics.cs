@@ -188,10 +188,5 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics
         {
             return new SwitchedOffValue();
         }
-
-        public static IQualifiedDouble CreatePowerComplianceOff()
-        {
-            return new SwitchedOffValue();
-        }
     }
 }

@@ -126,22 +126,10 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         }
 
         [XmlIgnore]
-        public IDescriptorSet PostOutputs
-        {
-            get { return SweepPostOutput.Set; }
-        }
-
-        [XmlIgnore]
         public virtual IDescriptor StopCondition
         {
             get { return stopCondition; }
             set { stopCondition = SweepSeries.Member(value, StopCriterion.Set, "Stop condition"); }
-        }
-
-        public string StopConditionIO
-        {
-            get { return stopCondition.Name; }
-            set { stopCondition = StopCriterion.FindInSet(value) ?? stopCondition; }
         }
 
         [XmlIgnore]
@@ -151,24 +139,12 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { postOutput = SweepSeries.Member(value, SweepPostOutput.Set, "Post output"); }
         }
 
-        public string PostOutputIO
-        {
-            get { return postOutput.Name; }
-            set { postOutput = SweepPostOutput.FindInSet(value) ?? postOutput; }
-        }
-
         // ON keeps the biases after the sweep.
         [XmlIgnore]
         public virtual IDescriptor BiasRetention
         {
             get { return biasRetention; }
             set { biasRetention = SweepSeries.Member(value, Switch.Set, "Bias retention"); }
-        }
-
-        public string BiasRetentionIO
-        {
-            get { return biasRetention.Name; }
-            set { biasRetention = Switch.FindInSet(value) ?? biasRetention; }
         }
 
         // Restores the sweep control defaults (the channels stay).

@@ -157,12 +157,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { delayTimeSclr = TimingValues.Time(value); }
         }
 
-        public double DelayTimeSclrIO
-        {
-            get { return delayTimeSclr.Value; }
-            set { delayTimeSclr = new FullScaleQualifiedDouble(value); }
-        }
-
         public virtual void Preset()
         {
             HoldTime = new FullScaleQualifiedDouble(0.0);
@@ -225,18 +219,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         public IQualifiedDouble CommittedCoeff
         {
             get { return committedCoeff; }
-        }
-
-        [XmlIgnore]
-        public double MinimumCoeff
-        {
-            get { return minimum; }
-        }
-
-        [XmlIgnore]
-        public double MaximumCoeff
-        {
-            get { return maximum; }
         }
 
         public virtual void Preset()

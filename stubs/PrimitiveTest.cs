@@ -156,12 +156,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
             return Summarize();
         }
 
-        [XmlIgnore]
-        public InternalScriptContext InternalContext
-        {
-            get { return internalContext; }
-        }
-
         // The measured vectors by datum name, as the setup recorded them.
         [XmlIgnore]
         public IDictionary<string, Agilent.B1500.Scripting.VectorDataType> NamedVectors

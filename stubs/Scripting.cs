@@ -98,11 +98,6 @@ namespace Agilent.B1500.Scripting
             names[name] = value;
         }
 
-        public bool IsDefined(string name)
-        {
-            return name != null && names.ContainsKey(name);
-        }
-
         public IQualifiedDouble EvaluateAsNumeric(string script)
         {
             object value = Lookup(script);

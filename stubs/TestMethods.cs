@@ -231,11 +231,6 @@ namespace Agilent.B1500.Test.Methods
             get { return constants.Count; }
         }
 
-        public IEnumerable<string> Names
-        {
-            get { return constants.Keys; }
-        }
-
         // Adds a constant, replacing one with the same name.
         public void Add(Agilent.B1500.Scripting.Constant constant)
         {

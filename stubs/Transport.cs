@@ -33,12 +33,6 @@ namespace Agilent.B1500.Transport
             Name = name; Index = index; bytes = value == null ? null : (byte[])value.Clone(); kind = 2;
         }
 
-        public bool IsString { get { return kind == 0; } }
-
-        public bool IsDouble { get { return kind == 1; } }
-
-        public bool IsBytes { get { return kind == 2; } }
-
         // Gives the string, or null when the parameter holds no string.
         public void GetValue(ref string value)
         {
