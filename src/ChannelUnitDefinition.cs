@@ -256,6 +256,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         {
             Throw.ForNull(package);
             int[] positions = package.Parameters.IndicesOf("Channel.Function");
+            if (positions.Length == 0) {
+                throw new ArgumentException("The package holds no channels.");
+            }
             List<ChannelUnitDefinition> channels = new List<ChannelUnitDefinition>();
             string[] units = new string[positions.Length];
             for (int i = 0; i < positions.Length; ++i) {
@@ -304,10 +307,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                     case ChannelUnitDefinition.ChannelFunction.VAR1P: ++var1p; break;
                     case ChannelUnitDefinition.ChannelFunction.VAR2: ++var2; break;
                 }
-                if (units.Contains(channel.UnitIO.ToUpperInvariant())) {
-                    throw new ChannelDefinitionException("Unit " + channel.UnitIO + " is defined twice.");
+                // A unit script counts by its evaluated unit, or by its text until it is evaluated.
+                string unit = (channel.Unit.IsVirtual ? channel.UnitIO : channel.Unit.Name).ToUpperInvariant();
+                if (units.Contains(unit)) {
+                    throw new ChannelDefinitionException("Unit " + unit + " is defined twice.");
                 }
-                units.Add(channel.UnitIO.ToUpperInvariant());
+                units.Add(unit);
                 if (channel.DatumName.Length == 0) {
                     throw new ChannelDefinitionException("Unit " + channel.UnitIO + " has no name for its forced quantity.");
                 }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 
+using Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
@@ -84,15 +86,17 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             }
 
             SmuIvListSweepScriptSequence primary = function.Primary.Sequence;
-            while (primary.Count > var1.Count) {
-                primary.RemoveAt(primary.Count - 1);
-            }
-            for (int i = 0; i < var1.Count; i++) {
-                if (i == primary.Count) {
-                    primary.Add(new SmuIvListSweepScript());
+            object[] oldSources = primary.SetupSequenceIO;
+            primary.Clear();
+            foreach (ChannelUnitDefinition channel in var1) {
+                SmuDescriptor unit = channel.Unit;
+                SmuIvListSweepSetup source = ScriptParameter.Take<SmuIvListSweepSetup>(oldSources, primary.Count, s => s.Sweep.SmuDscr.Equals(unit),
+                    s => !HasUnit(s.Sweep.SmuDscr), primary.Add);
+                if (source == null) {
+                    primary.Add(source = new SmuIvListSweepScript());
                 }
-                primary[i].Sweep.SmuDscr = var1[i].Unit;
-                primary[i].Sweep.DatumName = var1[i].DatumName;
+                source.Sweep.SmuDscr = unit;
+                source.Sweep.DatumName = channel.DatumName;
             }
 
             SmuSecondaryListSweepSetup secondary = function.Sweep.Secondary.Sweep;
@@ -103,27 +107,36 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             }
 
             BiasSetupSequence biases = function.Bias.Sequence;
-            while (biases.Count > consts.Count) {
-                biases.RemoveAt(biases.Count - 1);
-            }
-            for (int i = 0; i < consts.Count; i++) {
-                SmuIvBiasSetup bias = (SmuIvBiasSetup)(i < biases.Count ? biases[i] : biases.Add(context, consts[i].Unit));
-                bias.Bias.SmuDscr = consts[i].Unit;
-                bias.Bias.DatumName = consts[i].DatumName;
-                bias.Effective = consts[i].Mode == ChannelUnitDefinition.ChannelMode.V ? SmuIvBiasSetup.SetupSwitch.SV : SmuIvBiasSetup.SetupSwitch.SI;
+            object[] oldBiases = biases.SetupSequenceIO;
+            biases.Clear();
+            foreach (ChannelUnitDefinition channel in consts) {
+                SmuDescriptor unit = channel.Unit;
+                bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
+                SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, biases.Count, b => b.Bias.SmuDscr.Equals(unit),
+                    b => !HasUnit(b.Bias.SmuDscr), biases.Add) ?? (SmuIvBiasSetup)biases.Add(context, unit);
+                bias.Bias.SmuDscr = unit;
+                bias.Bias.DatumName = channel.DatumName;
+                bias.Bias.SourceMode = v ? BiasSourceMode.V : BiasSourceMode.I;
+                bias.Effective = v ? SmuIvBiasSetup.SetupSwitch.SV : SmuIvBiasSetup.SetupSwitch.SI;
                 bias.Dependent = false;
             }
 
             MonitorSetupSequence monitors = function.Monitor.Sequence;
-            while (monitors.Count > Channels.Count) {
-                monitors.RemoveAt(monitors.Count - 1);
+            object[] oldMonitors = monitors.SetupSequenceIO;
+            monitors.Clear();
+            foreach (ChannelUnitDefinition channel in Channels) {
+                SmuDescriptor unit = channel.Unit;
+                SmuIvMonitorSetup monitor = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitors.Count, m => m.SmuDscr.Equals(unit),
+                    m => !HasUnit(m.SmuDscr), monitors.Add) ?? (SmuIvMonitorSetup)monitors.Add(context, unit);
+                monitor.SmuDscr = unit;
+                monitor.VName = channel.VName;
+                monitor.IName = channel.IName;
             }
-            for (int i = 0; i < Channels.Count; i++) {
-                SmuIvMonitorSetup monitor = (SmuIvMonitorSetup)(i < monitors.Count ? monitors[i] : monitors.Add(context, Channels[i].Unit));
-                monitor.SmuDscr = Channels[i].Unit;
-                monitor.VName = Channels[i].VName;
-                monitor.IName = Channels[i].IName;
-            }
+        }
+
+        private bool HasUnit(SmuDescriptor unit)
+        {
+            return Channels.Exists(c => c.Unit.Equals(unit));
         }
 
         /// <summary>

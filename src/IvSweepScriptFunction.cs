@@ -359,20 +359,26 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.SV : SecondaryIvSweepSetup.SetupSwitch.SI;
                         break;
                     default:
-                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit), Bias.Sequence.Add)
-                            ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
+                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit),
+                            b => !HasUnit(b.Bias.SmuDscr), Bias.Sequence.Add) ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
                         bias.Bias.SmuDscr = unit;
                         bias.Bias.DatumName = channel.DatumName;
                         bias.Effective = v ? SmuIvBiasSetup.SetupSwitch.SV : SmuIvBiasSetup.SetupSwitch.SI;
+                        bias.Bias.SourceMode = v ? BiasSourceMode.V : BiasSourceMode.I;
                         bias.Dependent = false;
                         break;
                 }
-                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, m => m.SmuDscr.Equals(unit), monitor.Sequence.Add)
-                    ?? (SmuIvMonitorSetup)monitor.Sequence.Add(context, unit);
+                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, m => m.SmuDscr.Equals(unit),
+                    m => !HasUnit(m.SmuDscr), monitor.Sequence.Add) ?? (SmuIvMonitorSetup)monitor.Sequence.Add(context, unit);
                 item.SmuDscr = unit;
                 item.VName = channel.VName;
                 item.IName = channel.IName;
             }
+        }
+
+        private bool HasUnit(SmuDescriptor unit)
+        {
+            return channels.Exists(c => c.Unit.Equals(unit));
         }
 
         // Sweep, bias and monitor names, then the optional time stamp and index columns.

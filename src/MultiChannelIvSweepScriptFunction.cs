@@ -116,6 +116,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         [XmlArrayItem(typeof(SmuIvMonitorScript))]
         public ChannelUnitMonitorSetup[] MonitorIO { get { return Monitor.Sequence.SetupSequenceIO; } set { Monitor.Sequence.SetupSequenceIO = value; } }
 
+        public string IndexNameIO { get { return Sweep.IndexName; } set { Sweep.IndexName = value; } }
+
+        public string TimeStampNameIO { get { return Monitor.TimeStampName; } set { Monitor.TimeStampName = value; } }
+
         public override object Clone()
         {
             return new MultiChannelIvSweepScriptFunction(this);
@@ -250,7 +254,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
                 switch (channel.Function) {
                     case ChannelUnitDefinition.ChannelFunction.VAR1:
-                        SmuIvSweepRangeSetup range = ScriptParameter.Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, r => r.Sweep.SmuDscr.Equals(unit), ranges.Add);
+                        SmuIvSweepRangeSetup range = ScriptParameter.Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, r => r.Sweep.SmuDscr.Equals(unit),
+                            r => !HasUnit(r.Sweep.SmuDscr), ranges.Add);
                         if (range == null) ranges.Add(range = new SmuIvSweepRangeSetup(new SmuSweepRangeScript()));
                         range.Sweep.SmuDscr = unit;
                         range.Sweep.DatumName = channel.DatumName;
@@ -263,26 +268,34 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.V : SecondaryIvSweepSetup.SetupSwitch.I;
                         break;
                     case ChannelUnitDefinition.ChannelFunction.CONST:
-                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit), Bias.Sequence.Add)
+                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit),
+                            b => !HasUnit(b.Bias.SmuDscr), Bias.Sequence.Add)
                             ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
                         bias.Bias.SmuDscr = unit;
                         bias.Bias.DatumName = channel.DatumName;
                         bias.Effective = v ? SmuIvBiasSetup.SetupSwitch.V : SmuIvBiasSetup.SetupSwitch.I;
+                        bias.Bias.SourceMode = v ? BiasSourceMode.V : BiasSourceMode.I;
                         bias.Dependent = false;
                         break;
                 }
-                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, m => m.SmuDscr.Equals(unit), Monitor.Sequence.Add)
+                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, m => m.SmuDscr.Equals(unit),
+                    m => !HasUnit(m.SmuDscr), Monitor.Sequence.Add)
                     ?? (SmuIvMonitorSetup)Monitor.Sequence.Add(context, unit);
                 item.SmuDscr = unit;
                 item.VName = channel.VName;
                 item.IName = channel.IName;
 
                 SmuPortScript smuPort = ScriptParameter.Take<SmuPortScript>(oldPorts, -1,
-                    p => string.Equals(p.SmuDscrScript ?? p.SmuDscr.Name, channel.UnitIO, StringComparison.OrdinalIgnoreCase), Port.Sequence.Add)
+                    p => string.Equals(p.SmuDscrScript ?? p.SmuDscr.Name, channel.UnitIO, StringComparison.OrdinalIgnoreCase), null, Port.Sequence.Add)
                     ?? (SmuPortScript)Port.Sequence.Add(context, unit);
                 smuPort.SmuDscr = unit;
                 smuPort.SmuDscrScript = channel.UnitScript;
             }
+        }
+
+        private bool HasUnit(SmuDescriptor unit)
+        {
+            return Channels.Exists(c => c.Unit.Equals(unit));
         }
 
         // Sweep, bias and monitor names, then the time stamp and index columns.

@@ -86,13 +86,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         }
 
         /// <summary>
-        /// Takes, once, the old item that matches, else the one at the position, and adds it;
-        /// null when there is none.
+        /// Takes, once, the old item that matches, else the spare one (whose unit no row keeps) at
+        /// the position, and adds it; null when there is none.
         /// </summary>
-        public static T Take<T>(object[] items, int position, Predicate<T> match, Action<T> add) where T : class
+        public static T Take<T>(object[] items, int position, Predicate<T> match, Predicate<T> spare, Action<T> add) where T : class
         {
             int found = Array.FindIndex(items, o => o is T && match((T)o));
-            if (found < 0 && position >= 0 && position < items.Length && items[position] is T) {
+            if (found < 0 && position >= 0 && position < items.Length && items[position] is T && spare((T)items[position])) {
                 found = position;
             }
             if (found < 0) {

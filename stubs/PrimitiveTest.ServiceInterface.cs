@@ -208,7 +208,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface
     }
 
     // Exceptions
-    public class ChannelDefinitionException : Exception
+    // A localized host error, so an import wraps it like the other host errors.
+    public class ChannelDefinitionException : Agilent.B1500.Nls.NlsException
     {
         public ChannelDefinitionException(string message)
             : base(message)

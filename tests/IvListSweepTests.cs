@@ -217,13 +217,15 @@ namespace LormeTix.Tests
         [Fact]
         public void ChannelTableRules()
         {
-            // Rows removed shrink the lists, biases and monitors; no VAR2 disables the secondary list.
+            // Rows removed shrink the lists, biases and monitors, each list staying with its unit;
+            // no VAR2 disables the secondary list.
             IvListSweepTestSetup setup = ScriptedSetup();
             Channels(setup).RemoveAt(3);
             Channels(setup).RemoveAt(2);
-            Channels(setup).RemoveAt(1);
+            Channels(setup).RemoveAt(0);
             setup.AssignChannelsForMeasurement();
             Assert.Equal(1, setup.Function.Primary.Sequence.Count);
+            Assert.Equal("s2", ((SmuIvListSweepScript)setup.Function.Primary.Sequence[0]).SourcesScript);
             Assert.Equal(0, setup.Function.Bias.Sequence.Count);
             SetupInfo info = new SetupInfo();
             setup.GetSetupInfo(ref info);

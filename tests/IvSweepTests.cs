@@ -126,6 +126,7 @@ namespace LormeTix.Tests
             damaged.CreateTestParameterPack().AddParameter("Channel.Function", 0, "VAR1");
             var e = Assert.Throws<PackageImportFailureException>(() => NewSetup().Import(damaged));
             Assert.Equal("Broken", e.PackageName);
+            Assert.Throws<PackageImportFailureException>(() => NewSetup().Import(new Package("Empty")));
         }
 
         [Fact]
@@ -244,6 +245,14 @@ namespace LormeTix.Tests
             setup.Save();
             Package package;
             Assert.Throws<ChannelDefinitionException>(() => setup.Export(out package));
+
+            // A unit script evaluating to a unit already in the table is a duplicate.
+            var twice = NewSetup();
+            AddRow(twice, 2, Role.CONST);
+            Channels(twice)[1].UnitScript = "u";
+            var context = new ScriptContext();
+            context.Define("u", SmuDescriptor.Parse("SMU1"));
+            Assert.Throws<ChannelDefinitionException>(() => twice.Evaluate(context));
         }
 
         [Fact]
@@ -257,6 +266,7 @@ namespace LormeTix.Tests
 
             // A constant moved to another unit keeps its values; a removed VAR2 row disables the sweep.
             Channels(setup)[1].Unit = SmuDescriptor.Parse("SMU5");
+            Channels(setup)[1].Mode = Mode.I;
             Channels(setup)[2].Mode = Mode.I;
             setup.AssignChannelsForMeasurement();
             Assert.Equal(SecondaryIvSweepSetup.SetupSwitch.SI, setup.Function.Sweep.Secondary.Effective);
@@ -267,7 +277,18 @@ namespace LormeTix.Tests
             var bias = (SmuIvBiasScript)setup.Function.Bias.Sequence[0];
             Assert.Equal("SMU5", bias.Bias.SmuDscr.Name);
             Assert.Equal(1.5, bias.Bias.Source.Value);
+            Assert.Equal("I", bias.Bias.SourceMode.Name);
+            Assert.Equal("I2", bias.Bias.DatumName);
             Assert.False(setup.Function.Sweep.Secondary.Sweep.Enabled);
+
+            // Units swapped between rows: each constant stays with its unit.
+            AddRow(setup, 3, Role.CONST);
+            setup.AssignChannelsForMeasurement();
+            ((SmuIvBiasScript)setup.Function.Bias.Sequence[1]).Bias.Source = new FullScaleQualifiedDouble(3.0);
+            Channels(setup)[1].Unit = SmuDescriptor.Parse("SMU6");
+            Channels(setup)[2].Unit = SmuDescriptor.Parse("SMU5");
+            setup.AssignChannelsForMeasurement();
+            Assert.Equal(1.5, ((SmuIvBiasScript)setup.Function.Bias.Sequence[1]).Bias.Source.Value);
         }
     }
 }

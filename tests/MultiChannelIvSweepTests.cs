@@ -145,6 +145,9 @@ namespace LormeTix.Tests
             var damaged = new Package("damaged");
             damaged.CreateTestParameterPack().AddParameter("Channel.Function", 0, "VAR1");
             Assert.Throws<PackageImportFailureException>(() => NewSetup().Import(damaged));
+            var foreign = new Package("foreign");
+            new ChannelUnitDefinition(SmuDescriptor.Parse("SMU1"), "V1", "I1", Mode.V, Role.VAR1P).Pack(foreign.CreateTestParameterPack(), 0);
+            Assert.Throws<PackageImportFailureException>(() => NewSetup().Import(foreign));
         }
 
         [Fact]
@@ -161,6 +164,7 @@ namespace LormeTix.Tests
             var loaded = (MultiChannelIvSweepTestSetup)serializer.Deserialize(new StringReader(text.ToString()));
 
             var f = loaded.Function;
+            Assert.Equal("T", f.Monitor.TimeStampName);
             Assert.Equal(4, Channels(loaded).Count);
             Assert.Equal("U", Channels(loaded)[1].UnitIO);
             Assert.Equal(3.0, f.Range(0).Stop.Value);
@@ -168,7 +172,6 @@ namespace LormeTix.Tests
             Assert.Equal(SmuIvSweepRangeSetup.SetupSwitch.I, f.Sweep.Primary.Sequence[1].Effective);
             Assert.Equal("ON", Port(f, 0).Filter.Name);
             Assert.Equal("U", Port(f, 1).SmuDscrScript);
-            Assert.Equal("T", f.Monitor.TimeStampName);
             loaded.Evaluate(Context());
             Assert.Equal(2.0, f.Range(1).Stop.Value);
         }
