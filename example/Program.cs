@@ -24,6 +24,16 @@ namespace LormeTix.Example
     {
         public static int Main(string[] args)
         {
+            try {
+                return Start(args);
+            } catch (Exception error) {
+                Console.Error.WriteLine("error: " + error.GetType().Name + ": " + error.Message);
+                return 1;
+            }
+        }
+
+        private static int Start(string[] args)
+        {
             ScriptContext context = new ScriptContext();
             string[] defaults = { "vstart=0", "vstop=1", "step=0.25", "hold=0.01", "mode='PLC'", "coeff=4", "unit=SMU3", "list=0,0.5,1,2" };
             foreach (string argument in Concat(defaults, args)) {

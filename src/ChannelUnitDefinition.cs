@@ -298,13 +298,15 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         protected void VerifyChannels(bool severalVar1)
         {
             int var1 = 0, var1p = 0, var2 = 0;
+            ChannelUnitDefinition.ChannelMode var1Mode = ChannelUnitDefinition.ChannelMode.V;
+            ChannelUnitDefinition.ChannelMode var1pMode = var1Mode;
             List<string> units = new List<string>();
             List<string> names = new List<string>();
 
             foreach (ChannelUnitDefinition channel in Channels) {
                 switch (channel.Function) {
-                    case ChannelUnitDefinition.ChannelFunction.VAR1: ++var1; break;
-                    case ChannelUnitDefinition.ChannelFunction.VAR1P: ++var1p; break;
+                    case ChannelUnitDefinition.ChannelFunction.VAR1: ++var1; var1Mode = channel.Mode; break;
+                    case ChannelUnitDefinition.ChannelFunction.VAR1P: ++var1p; var1pMode = channel.Mode; break;
                     case ChannelUnitDefinition.ChannelFunction.VAR2: ++var2; break;
                 }
                 // A unit script counts by its evaluated unit, or by its text until it is evaluated.
@@ -330,6 +332,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             }
             if (var1p > 1 || var2 > 1) {
                 throw new ChannelDefinitionException("VAR1' and VAR2 may each be defined once.");
+            }
+            if (var1p == 1 && var1pMode != var1Mode) {
+                throw new ChannelDefinitionException("VAR1' must force the quantity that VAR1 forces.");
             }
         }
     }

@@ -90,7 +90,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             primary.Clear();
             foreach (ChannelUnitDefinition channel in var1) {
                 SmuDescriptor unit = channel.Unit;
-                SmuIvListSweepSetup source = ScriptParameter.Take<SmuIvListSweepSetup>(oldSources, primary.Count, s => s.Sweep.SmuDscr.Equals(unit),
+                SmuIvListSweepSetup source = ScriptParameter.Take<SmuIvListSweepSetup>(oldSources, primary.Count, s => ScriptParameter.SameUnit(s.Sweep.SmuDscr, unit),
                     s => !HasUnit(s.Sweep.SmuDscr), primary.Add);
                 if (source == null) {
                     primary.Add(source = new SmuIvListSweepScript());
@@ -112,7 +112,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             foreach (ChannelUnitDefinition channel in consts) {
                 SmuDescriptor unit = channel.Unit;
                 bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
-                SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, biases.Count, b => b.Bias.SmuDscr.Equals(unit),
+                SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, biases.Count, b => ScriptParameter.SameUnit(b.Bias.SmuDscr, unit),
                     b => !HasUnit(b.Bias.SmuDscr), biases.Add) ?? (SmuIvBiasSetup)biases.Add(context, unit);
                 bias.Bias.SmuDscr = unit;
                 bias.Bias.DatumName = channel.DatumName;
@@ -126,7 +126,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             monitors.Clear();
             foreach (ChannelUnitDefinition channel in Channels) {
                 SmuDescriptor unit = channel.Unit;
-                SmuIvMonitorSetup monitor = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitors.Count, m => m.SmuDscr.Equals(unit),
+                SmuIvMonitorSetup monitor = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitors.Count, m => ScriptParameter.SameUnit(m.SmuDscr, unit),
                     m => !HasUnit(m.SmuDscr), monitors.Add) ?? (SmuIvMonitorSetup)monitors.Add(context, unit);
                 monitor.SmuDscr = unit;
                 monitor.VName = channel.VName;
@@ -136,7 +136,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
         private bool HasUnit(SmuDescriptor unit)
         {
-            return Channels.Exists(c => c.Unit.Equals(unit));
+            return Channels.Exists(c => ScriptParameter.SameUnit(unit, c.Unit));
         }
 
         /// <summary>

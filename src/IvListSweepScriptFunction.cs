@@ -258,12 +258,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             Throw.ForNull(translations);
             ISetupContext context = new NullSetupContext();
 
+            // Lists and biases are packed in the order of their rows, which are unpacked already.
+            List<ChannelUnitDefinition> var1 = channels.FindAll(c => c.Function == ChannelUnitDefinition.ChannelFunction.VAR1);
+            List<ChannelUnitDefinition> consts = channels.FindAll(c => c.Function == ChannelUnitDefinition.ChannelFunction.CONST);
             int count = package.Parameters.IndicesOf("Measurement.Primary.Sources").Length;
-            while (Primary.Sequence.Count > count) {
-                Primary.Sequence.RemoveAt(Primary.Sequence.Count - 1);
-            }
-            while (Primary.Sequence.Count < count) {
-                Primary.Sequence.Add(new SmuIvListSweepScript());
+            Resize(Primary.Sequence, count, () => Primary.Sequence.Add(new SmuIvListSweepScript()));
+            for (int i = 0; i < count && i < var1.Count; i++) {
+                Primary.Sequence[i].Sweep.SmuDscr = var1[i].Unit;
             }
             Primary.Unpack(package);
 
@@ -288,6 +289,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             for (int i = 0; i < count; i++) {
                 SmuIvBiasSetup item = bias.Sequence[i] as SmuIvBiasSetup;
                 if (item != null) {
+                    if (i < consts.Count) {
+                        item.Bias.SmuDscr = consts[i].Unit;
+                    }
                     ScriptParameter.Unpack(package, "Measurement.Bias.Source", i, null, v => item.Bias.Source = v);
                     ScriptParameter.Unpack(package, "Measurement.Bias.Compliance", i, null, v => item.Bias.Compliance = v);
                 }

@@ -359,7 +359,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.SV : SecondaryIvSweepSetup.SetupSwitch.SI;
                         break;
                     default:
-                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit),
+                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => ScriptParameter.SameUnit(b.Bias.SmuDscr, unit),
                             b => !HasUnit(b.Bias.SmuDscr), Bias.Sequence.Add) ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
                         bias.Bias.SmuDscr = unit;
                         bias.Bias.DatumName = channel.DatumName;
@@ -368,7 +368,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         bias.Dependent = false;
                         break;
                 }
-                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, m => m.SmuDscr.Equals(unit),
+                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, m => ScriptParameter.SameUnit(m.SmuDscr, unit),
                     m => !HasUnit(m.SmuDscr), monitor.Sequence.Add) ?? (SmuIvMonitorSetup)monitor.Sequence.Add(context, unit);
                 item.SmuDscr = unit;
                 item.VName = channel.VName;
@@ -378,7 +378,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
         private bool HasUnit(SmuDescriptor unit)
         {
-            return channels.Exists(c => c.Unit.Equals(unit));
+            return channels.Exists(c => ScriptParameter.SameUnit(unit, c.Unit));
         }
 
         // Sweep, bias and monitor names, then the optional time stamp and index columns.

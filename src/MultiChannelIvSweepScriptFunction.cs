@@ -254,7 +254,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
                 switch (channel.Function) {
                     case ChannelUnitDefinition.ChannelFunction.VAR1:
-                        SmuIvSweepRangeSetup range = ScriptParameter.Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, r => r.Sweep.SmuDscr.Equals(unit),
+                        SmuIvSweepRangeSetup range = ScriptParameter.Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, r => ScriptParameter.SameUnit(r.Sweep.SmuDscr, unit),
                             r => !HasUnit(r.Sweep.SmuDscr), ranges.Add);
                         if (range == null) ranges.Add(range = new SmuIvSweepRangeSetup(new SmuSweepRangeScript()));
                         range.Sweep.SmuDscr = unit;
@@ -268,7 +268,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.V : SecondaryIvSweepSetup.SetupSwitch.I;
                         break;
                     case ChannelUnitDefinition.ChannelFunction.CONST:
-                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => b.Bias.SmuDscr.Equals(unit),
+                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => ScriptParameter.SameUnit(b.Bias.SmuDscr, unit),
                             b => !HasUnit(b.Bias.SmuDscr), Bias.Sequence.Add)
                             ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
                         bias.Bias.SmuDscr = unit;
@@ -278,7 +278,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         bias.Dependent = false;
                         break;
                 }
-                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, m => m.SmuDscr.Equals(unit),
+                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, m => ScriptParameter.SameUnit(m.SmuDscr, unit),
                     m => !HasUnit(m.SmuDscr), Monitor.Sequence.Add)
                     ?? (SmuIvMonitorSetup)Monitor.Sequence.Add(context, unit);
                 item.SmuDscr = unit;
@@ -295,7 +295,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
         private bool HasUnit(SmuDescriptor unit)
         {
-            return Channels.Exists(c => c.Unit.Equals(unit));
+            return Channels.Exists(c => ScriptParameter.SameUnit(unit, c.Unit));
         }
 
         // Sweep, bias and monitor names, then the time stamp and index columns.

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 
 using Agilent.B1500.DataModels;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
 using Agilent.B1500.Transport;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
@@ -83,6 +84,15 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 }
             }
             return values;
+        }
+
+        /// <summary>
+        /// Whether an item on the unit belongs to the row's unit; a unit not known yet (virtual)
+        /// is nobody's.
+        /// </summary>
+        public static bool SameUnit(SmuDescriptor item, SmuDescriptor unit)
+        {
+            return !unit.IsVirtual && unit.Equals(item);
         }
 
         /// <summary>

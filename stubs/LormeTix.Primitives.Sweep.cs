@@ -85,7 +85,7 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         {
             if (value == null)
                 throw new ArgumentNullException("value");
-            return value;
+            return value.Duplicate();
         }
     }
 

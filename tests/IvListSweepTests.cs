@@ -124,9 +124,11 @@ namespace LormeTix.Tests
         public void ExportThenImportGivesBackValuesAndScripts()
         {
             IvListSweepTestSetup setup = ScriptedSetup();
+            Channels(setup)[0].UnitScript = "u1";
             Package package;
             setup.Export(out package);
 
+            // The first list's unit is a script, so the lists are known by their rows' order.
             IvListSweepTestSetup back = NewSetup();
             back.Import(package);
             var f = back.Function;

@@ -253,6 +253,11 @@ namespace LormeTix.Tests
             var context = new ScriptContext();
             context.Define("u", SmuDescriptor.Parse("SMU1"));
             Assert.Throws<ChannelDefinitionException>(() => twice.Evaluate(context));
+
+            // VAR1' follows VAR1, so it must force the same quantity.
+            var follower = NewSetup();
+            Channels(follower).Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU3"), "V3", "I3", Mode.I, Role.VAR1P));
+            Assert.Throws<ChannelDefinitionException>(() => follower.AssignChannelsForMeasurement());
         }
 
         [Fact]
