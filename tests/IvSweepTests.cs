@@ -65,6 +65,7 @@ namespace LormeTix.Tests
             f.PrimarySweep.StartScript = "VS";
             f.PrimarySweep.StopScript = "VS*4";
             f.PrimarySweep.StepWidthScript = "STEP";
+            f.PrimarySweep.ComplianceScript = "HOLD / 10";
             f.Timing.HoldTimeScript = "HOLD";
             f.HrAdc.ModeScript = "MODE";
             f.HrAdc.IntegTime.CoeffScript = "NPLC";
@@ -78,6 +79,7 @@ namespace LormeTix.Tests
             Assert.Equal(0.5, f.PrimarySweep.Start.Value);
             Assert.Equal(2.0, f.PrimarySweep.Stop.Value);
             Assert.Equal(7, f.PrimarySweep.SampleCount);
+            Assert.Equal(0.01, f.PrimarySweep.Compliance.Value, 12);
             Assert.Equal(0.1, f.Timing.HoldTime.Value);
             Assert.Equal("PLC", f.HrAdc.Mode.Name);
             Assert.Equal(5.0, f.HrAdc.Plc.Coeff.Value);
