@@ -90,8 +90,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             primary.Clear();
             foreach (ChannelUnitDefinition channel in var1) {
                 SmuDescriptor unit = channel.Unit;
-                SmuIvListSweepSetup source = ScriptParameter.Take<SmuIvListSweepSetup>(oldSources, primary.Count, s => ScriptParameter.SameUnit(s.Sweep.SmuDscr, unit),
-                    s => !HasUnit(s.Sweep.SmuDscr), primary.Add);
+                SmuIvListSweepSetup source = ScriptParameter.Take<SmuIvListSweepSetup>(oldSources, primary.Count, unit, s => s.Sweep.SmuDscr, Channels, primary.Add);
                 if (source == null) {
                     primary.Add(source = new SmuIvListSweepScript());
                 }
@@ -112,8 +111,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             foreach (ChannelUnitDefinition channel in consts) {
                 SmuDescriptor unit = channel.Unit;
                 bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
-                SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, biases.Count, b => ScriptParameter.SameUnit(b.Bias.SmuDscr, unit),
-                    b => !HasUnit(b.Bias.SmuDscr), biases.Add) ?? (SmuIvBiasSetup)biases.Add(context, unit);
+                SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, biases.Count, unit, b => b.Bias.SmuDscr, Channels, biases.Add)
+                    ?? (SmuIvBiasSetup)biases.Add(context, unit);
                 bias.Bias.SmuDscr = unit;
                 bias.Bias.DatumName = channel.DatumName;
                 bias.Bias.SourceMode = v ? BiasSourceMode.V : BiasSourceMode.I;
@@ -126,17 +125,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             monitors.Clear();
             foreach (ChannelUnitDefinition channel in Channels) {
                 SmuDescriptor unit = channel.Unit;
-                SmuIvMonitorSetup monitor = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitors.Count, m => ScriptParameter.SameUnit(m.SmuDscr, unit),
-                    m => !HasUnit(m.SmuDscr), monitors.Add) ?? (SmuIvMonitorSetup)monitors.Add(context, unit);
+                SmuIvMonitorSetup monitor = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitors.Count, unit, m => m.SmuDscr, Channels, monitors.Add)
+                    ?? (SmuIvMonitorSetup)monitors.Add(context, unit);
                 monitor.SmuDscr = unit;
                 monitor.VName = channel.VName;
                 monitor.IName = channel.IName;
             }
-        }
-
-        private bool HasUnit(SmuDescriptor unit)
-        {
-            return Channels.Exists(c => ScriptParameter.SameUnit(unit, c.Unit));
         }
 
         /// <summary>

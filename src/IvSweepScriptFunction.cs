@@ -359,8 +359,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.SV : SecondaryIvSweepSetup.SetupSwitch.SI;
                         break;
                     default:
-                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => ScriptParameter.SameUnit(b.Bias.SmuDscr, unit),
-                            b => !HasUnit(b.Bias.SmuDscr), Bias.Sequence.Add) ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
+                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, unit, b => b.Bias.SmuDscr, channels, Bias.Sequence.Add)
+                            ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
                         bias.Bias.SmuDscr = unit;
                         bias.Bias.DatumName = channel.DatumName;
                         bias.Effective = v ? SmuIvBiasSetup.SetupSwitch.SV : SmuIvBiasSetup.SetupSwitch.SI;
@@ -368,17 +368,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         bias.Dependent = false;
                         break;
                 }
-                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, m => ScriptParameter.SameUnit(m.SmuDscr, unit),
-                    m => !HasUnit(m.SmuDscr), monitor.Sequence.Add) ?? (SmuIvMonitorSetup)monitor.Sequence.Add(context, unit);
+                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, unit, m => m.SmuDscr, channels, monitor.Sequence.Add)
+                    ?? (SmuIvMonitorSetup)monitor.Sequence.Add(context, unit);
                 item.SmuDscr = unit;
                 item.VName = channel.VName;
                 item.IName = channel.IName;
             }
-        }
-
-        private bool HasUnit(SmuDescriptor unit)
-        {
-            return channels.Exists(c => ScriptParameter.SameUnit(unit, c.Unit));
         }
 
         // Sweep, bias and monitor names, then the optional time stamp and index columns.

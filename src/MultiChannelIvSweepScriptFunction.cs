@@ -254,8 +254,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
                 switch (channel.Function) {
                     case ChannelUnitDefinition.ChannelFunction.VAR1:
-                        SmuIvSweepRangeSetup range = ScriptParameter.Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, r => ScriptParameter.SameUnit(r.Sweep.SmuDscr, unit),
-                            r => !HasUnit(r.Sweep.SmuDscr), ranges.Add);
+                        SmuIvSweepRangeSetup range = ScriptParameter.Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, unit, r => r.Sweep.SmuDscr, Channels, ranges.Add);
                         if (range == null) ranges.Add(range = new SmuIvSweepRangeSetup(new SmuSweepRangeScript()));
                         range.Sweep.SmuDscr = unit;
                         range.Sweep.DatumName = channel.DatumName;
@@ -268,8 +267,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.V : SecondaryIvSweepSetup.SetupSwitch.I;
                         break;
                     case ChannelUnitDefinition.ChannelFunction.CONST:
-                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, b => ScriptParameter.SameUnit(b.Bias.SmuDscr, unit),
-                            b => !HasUnit(b.Bias.SmuDscr), Bias.Sequence.Add)
+                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, unit, b => b.Bias.SmuDscr, Channels, Bias.Sequence.Add)
                             ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
                         bias.Bias.SmuDscr = unit;
                         bias.Bias.DatumName = channel.DatumName;
@@ -278,8 +276,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         bias.Dependent = false;
                         break;
                 }
-                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, m => ScriptParameter.SameUnit(m.SmuDscr, unit),
-                    m => !HasUnit(m.SmuDscr), Monitor.Sequence.Add)
+                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, unit, m => m.SmuDscr, Channels, Monitor.Sequence.Add)
                     ?? (SmuIvMonitorSetup)Monitor.Sequence.Add(context, unit);
                 item.SmuDscr = unit;
                 item.VName = channel.VName;
@@ -291,11 +288,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 smuPort.SmuDscr = unit;
                 smuPort.SmuDscrScript = channel.UnitScript;
             }
-        }
-
-        private bool HasUnit(SmuDescriptor unit)
-        {
-            return Channels.Exists(c => ScriptParameter.SameUnit(unit, c.Unit));
         }
 
         // Sweep, bias and monitor names, then the time stamp and index columns.

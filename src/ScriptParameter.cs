@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 
 using Agilent.B1500.DataModels;
@@ -93,6 +94,17 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public static bool SameUnit(SmuDescriptor item, SmuDescriptor unit)
         {
             return !unit.IsVirtual && unit.Equals(item);
+        }
+
+        /// <summary>
+        /// Takes, once, the old item on the row's unit, else the one at the position whose unit no
+        /// row of the table keeps, and adds it; null when there is none.
+        /// </summary>
+        public static T Take<T>(object[] items, int position, SmuDescriptor unit, Func<T, SmuDescriptor> unitOf,
+            List<ChannelUnitDefinition> channels, Action<T> add) where T : class
+        {
+            return Take<T>(items, position, o => SameUnit(unitOf(o), unit),
+                o => !channels.Exists(c => SameUnit(unitOf(o), c.Unit)), add);
         }
 
         /// <summary>
