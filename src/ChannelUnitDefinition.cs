@@ -293,7 +293,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
         /// <summary>
         /// Checks the table: at least one VAR1 (only one unless several are allowed), at most one
-        /// VAR1' and VAR2, distinct units, a name for each forced quantity and distinct names.
+        /// VAR1' and VAR2, distinct units, a name for each forced quantity, and distinct names
+        /// among the rows' names and the optional index and time-stamp names.
         /// </summary>
         protected void VerifyChannels(bool severalVar1)
         {
@@ -301,7 +302,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             ChannelUnitDefinition.ChannelMode var1Mode = ChannelUnitDefinition.ChannelMode.V;
             ChannelUnitDefinition.ChannelMode var1pMode = var1Mode;
             List<string> units = new List<string>();
-            List<string> names = new List<string>();
+            List<string> names = new List<string>(OptionalDataSymbols.Verify());
 
             foreach (ChannelUnitDefinition channel in Channels) {
                 switch (channel.Function) {
@@ -321,7 +322,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 foreach (string name in new string[] { channel.VName, channel.IName }) {
                     if (name.Length > 0) {
                         if (names.Contains(name)) {
-                            throw new ChannelDefinitionException("Name " + name + " is used twice.");
+                            throw new DuplicateChannelDataNameException(name);
                         }
                         names.Add(name);
                     }

@@ -295,7 +295,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             ScriptParameter.Unpack(package, "Measurement.Secondary.Compliance", 0, null, v => secondary.Compliance = v);
             ScriptParameter.Unpack(package, "Measurement.Secondary.PowerCompliance", 0, null, v => secondary.PowerCompliance = v);
 
-            Translation units = translations["Measurement.Bias.Unit"];
+            Translation units = translations["Measurement.Port.Unit"];
             Bias.Sequence.Clear();
             foreach (int position in package.Parameters.IndicesOf("Measurement.Bias.Unit")) {
                 int index = package.Parameters[position].Index;

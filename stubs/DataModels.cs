@@ -145,10 +145,23 @@ namespace Agilent.B1500.DataModels
         }
     }
 
-    public enum PhysicalUnit
+    // A physical unit; its text is the unit's symbol.
+    public sealed class PhysicalUnit
     {
-        Voltage,
-        Current,
+        public static readonly PhysicalUnit Voltage = new PhysicalUnit("V");
+        public static readonly PhysicalUnit Current = new PhysicalUnit("A");
+
+        private readonly string symbol;
+
+        private PhysicalUnit(string symbol)
+        {
+            this.symbol = symbol;
+        }
+
+        public override string ToString()
+        {
+            return symbol;
+        }
     }
 
     // Formats values with an SI prefix.

@@ -830,11 +830,16 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { stop = new FullScaleQualifiedDouble(value); }
         }
 
-        // Magnitude of the step; the sign follows stop - start.
+        // The magnitude of the step is kept; the width read has the sign of stop - start.
         [XmlIgnore]
         public virtual IQualifiedDouble StepWidth
         {
-            get { return stepWidth; }
+            get
+            {
+                if (stop.Value < start.Value)
+                    return new FullScaleQualifiedDouble(-stepWidth.Value);
+                return stepWidth;
+            }
             set
             {
                 IQualifiedDouble width = SweepSeries.Value(value, "value");

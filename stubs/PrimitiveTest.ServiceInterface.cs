@@ -222,14 +222,12 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface
         }
     }
 
-    public class DuplicateChannelDataNameException : Exception
+    // A channel table error, so a save lets it pass while an evaluation or an export refuses it.
+    public class DuplicateChannelDataNameException : ChannelDefinitionException
     {
-        public string Name { get; private set; }
-
         public DuplicateChannelDataNameException(string name)
             : base(string.Format("The channel data name '{0}' is used more than once.", name))
         {
-            Name = name;
         }
     }
 

@@ -171,6 +171,9 @@ namespace LormeTix.Tests
             AddRow(setup, 3, Role.VAR2);
             AddRow(setup, 4, Role.CONST);
             setup.AssignChannelsForMeasurement();
+            var constant = (SmuIvBiasScript)setup.Function.Bias.Sequence[0];
+            constant.Bias.Source = new FullScaleQualifiedDouble(0.5);
+            constant.Bias.Compliance = new FullScaleQualifiedDouble(0.005);
 
             string[] lines = setup.GetSummary().ToArray();
 
@@ -178,7 +181,7 @@ namespace LormeTix.Tests
             Assert.StartsWith("[VAR1] Unit=SMU1, Name=V1, Direction=SINGLE", lines[0]);
             Assert.StartsWith("[VAR1'] Unit=SMU2, Name=V2", lines[1]);
             Assert.StartsWith("[VAR2] Unit=SMU3, Name=V3", lines[2]);
-            Assert.StartsWith("[CONSTANTS] Unit=SMU4, Name=V4, Source Mode=V", lines[3]);
+            Assert.Equal("[CONSTANTS] Unit=SMU4, Name=V4, Source Mode=V, Source=500mV, Compliance=5mA", lines[3]);
         }
 
         [Fact]
@@ -188,6 +191,9 @@ namespace LormeTix.Tests
             AddRow(setup, 2, Role.VAR2);
             setup.Function.PrimarySweep.StepWidth = new FullScaleQualifiedDouble(0.5);
             setup.AssignChannelsForMeasurement();
+            // A descending VAR2: 1 to 0 in steps of 0.5.
+            setup.Function.Sweep.Secondary.Sweep.Start = new FullScaleQualifiedDouble(1.0);
+            setup.Function.Sweep.Secondary.Sweep.Stop = new FullScaleQualifiedDouble(0.0);
             var stream = setup.OpenDataStream();
             Assert.Equal(3, stream.RecordLength);
             var data = (DatumDescriptorSet)stream.Data;
@@ -208,7 +214,7 @@ namespace LormeTix.Tests
             var info = new SetupInfo();
             setup.GetSetupInfo(ref info);
             Assert.Equal("V2", info.Var2Name);
-            Assert.Equal(new[] { 0.0, 0.5, 1.0 }, info.Var2Values);
+            Assert.Equal(new[] { 1.0, 0.5, 0.0 }, info.Var2Values);
         }
 
         [Fact]
@@ -236,6 +242,15 @@ namespace LormeTix.Tests
             back.Import(package);
             Assert.Equal("Idx", back.Function.Sweep.IndexName);
             Assert.Equal("Ts", back.Function.Monitor.TimeStampName);
+
+            // Index and time stamp share a column name, then the index takes a row's name:
+            // a save still passes, an evaluation refuses both.
+            var context = new ScriptContext();
+            names.IndexDataSymbol = "Ts";
+            setup.Save();
+            Assert.Throws<DuplicateChannelDataNameException>(() => setup.Evaluate(context));
+            names.IndexDataSymbol = "V1";
+            Assert.Throws<DuplicateChannelDataNameException>(() => setup.Evaluate(context));
         }
 
         [Fact]
