@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface;
 using Agilent.B1500.Scripting;
 using Agilent.B1500.Test.Methods;
 using Agilent.B1500.Test.Methods.PrimitiveTest;
@@ -60,7 +61,7 @@ namespace LormeTix.Example
                 IvSweepScriptFunction f = ((IvSweepTestSetup)s).Function;
                 return string.Format(CultureInfo.InvariantCulture, "start={0} stop={1} step={2} points={3} hold={4} adc={5}/{6} const={7} (scripts: {8}, {9})",
                     f.PrimarySweep.Start.Value, f.PrimarySweep.Stop.Value, f.PrimarySweep.StepWidth.Value, f.PrimarySweep.SampleCount,
-                    f.Timing.HoldTime.Value, f.HrAdc.Mode.Name, f.HrAdc.IntegTime.CoeffScript,
+                    f.Timing.HoldTime.Value, f.HrAdc.Mode.Name, ((IHrAdcIntegTimeSetup)f.HrAdc.IntegTime).Coeff.Value,
                     ((SmuIvBiasScript)f.Bias.Sequence[0]).Bias.SmuDscr.Name, f.PrimarySweep.StopScript, f.Timing.HoldTimeScript);
             });
 

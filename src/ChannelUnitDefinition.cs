@@ -224,11 +224,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             Channels.Add(channel);
         }
 
-        public void RemoveAt(int index)
-        {
-            Channels.RemoveAt(index);
-        }
-
         public abstract void AssignChannels();
 
         /// <summary>

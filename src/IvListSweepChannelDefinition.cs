@@ -26,7 +26,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             AssignChannels();
         }
 
-        protected IvListSweepChannelDefinition(IvListSweepChannelDefinition x) : base(x)
+        protected IvListSweepChannelDefinition(IvListSweepChannelDefinition x)
+            : base(x)
         {
             context = x.context;
             optDataSymDef = (IvListSweepOptionalDataSymbolDefinition)x.optDataSymDef.Clone();
@@ -140,8 +141,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         /// </summary>
         public void SyncPortScripts()
         {
-            try { AssignChannels(); }
-            catch (ChannelDefinitionException) { }
+            try {
+                AssignChannels();
+            } catch (ChannelDefinitionException) {
+            }
         }
     }
 
@@ -150,7 +153,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
     /// </summary>
     public class IvListSweepChannelUnitBypass : ChannelUnitBypass
     {
-        public IvListSweepChannelUnitBypass(IvListSweepChannelDefinition definition) : base(definition)
+        public IvListSweepChannelUnitBypass(IvListSweepChannelDefinition definition)
+            : base(definition)
         {
         }
     }

@@ -16,7 +16,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
     /// Function of the I/V list sweep: primary source lists (one per VAR1 channel), the secondary
     /// list, biases, timing, ADCs and monitors, each value a literal or a script.
     /// </summary>
-    [XmlRoot("IvListSweepScriptFunction", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix")]
     public class IvListSweepScriptFunction : MeasurementFunction, IIvListSweepScriptFunction
     {
         private IvListSweepSourceSetup sweep;
@@ -28,10 +27,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         private HsAdcPlcAveragingScript hsAdcPlc;
         private IvListSweepMonitorSetup monitor;
         private List<ChannelUnitDefinition> channels;
-
-        public IvListSweepScriptFunction() : this(Setup.GlobalContext)
-        {
-        }
 
         public IvListSweepScriptFunction(ISetupContext context)
         {
@@ -47,7 +42,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             channels = ChannelUnitDefinition.CreateDefaultTable(true);
         }
 
-        protected IvListSweepScriptFunction(IvListSweepScriptFunction x) : base(x)
+        protected IvListSweepScriptFunction(IvListSweepScriptFunction x)
+            : base(x)
         {
             sweep = (IvListSweepSourceSetup)x.sweep.Clone();
             bias = (IvSweepBiasSetup)x.bias.Clone();
@@ -98,27 +94,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         }
 
         [XmlIgnore]
-        public HrAdcScript HrAdc
-        {
-            get { return hrAdc; }
-        }
-
-        [XmlIgnore]
         public HsAdcAutoAveragingScript HsAdcAuto
         {
             get { return hsAdcAuto; }
-        }
-
-        [XmlIgnore]
-        public HsAdcManualAveragingScript HsAdcManual
-        {
-            get { return hsAdcManual; }
-        }
-
-        [XmlIgnore]
-        public HsAdcPlcAveragingScript HsAdcPlc
-        {
-            get { return hsAdcPlc; }
         }
 
         [XmlIgnore]
@@ -131,12 +109,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         internal List<ChannelUnitDefinition> Channels
         {
             get { return channels; }
-        }
-
-        public ChannelUnitDefinition[] ChannelsIO
-        {
-            get { return channels.ToArray(); }
-            set { channels = new List<ChannelUnitDefinition>(value ?? new ChannelUnitDefinition[0]); }
         }
 
         public override object Clone()
@@ -152,7 +124,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         {
             Primary.Sequence.Clear();
             Primary.Preset();
-            sweep.Secondary.Sweep = new SmuSecondaryListSweepSetup();
+            sweep.Secondary.Sweep.Preset();
             bias.Sequence.Clear();
             timing.Preset();
             hrAdc.Preset();

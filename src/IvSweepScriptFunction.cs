@@ -42,7 +42,11 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             public IvSweepScriptFunction Function
             {
                 get { return bound; }
-                set { Throw.ForNull(value); bound = value; }
+                set
+                {
+                    Throw.ForNull(value);
+                    bound = value;
+                }
             }
         }
 
@@ -213,7 +217,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         // Every part back to its defaults (scripts dropped) and the default channel table.
         public override void Preset(ISetupContext context)
         {
-            base.Preset(context);
+            Sweep.Preset();
             timing.Preset();
             hrAdc.Preset();
             hsAdcAuto.Preset();
@@ -303,7 +307,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 string mode;
                 package.Parameters["Measurement.Bias.SourceMode", index].GetValue(out mode);
                 IDescriptor found = mode == null ? null : BiasSourceMode.FindInSet(mode);
-                if (found != null) bias.Bias.SourceMode = found;
+                if (found != null) {
+                    bias.Bias.SourceMode = found;
+                }
                 ScriptParameter.Unpack(package, "Measurement.Bias.Source", index, null, v => bias.Bias.Source = v);
                 ScriptParameter.Unpack(package, "Measurement.Bias.Compliance", index, null, v => bias.Bias.Compliance = v);
             }

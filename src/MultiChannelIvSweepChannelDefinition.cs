@@ -5,7 +5,10 @@ using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
 
 namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 {
-    /// <summary>Channel table of the multi-channel I/V sweep (several VAR1, no VAR1'); rows live in the bound function.</summary>
+    /// <summary>
+    /// Channel table of the multi-channel I/V sweep (several VAR1, no VAR1'); rows live in the
+    /// bound function.
+    /// </summary>
     public class MultiChannelIvSweepChannelDefinition : ChannelDefinition, IMultiChannelIvSweepChannelDefinition
     {
         private readonly ISetupContext context;
@@ -31,15 +34,26 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             optDataSymDef = (MultiChannelIvSweepOptionalDataSymbolDefinition)x.optDataSymDef.Clone();
         }
 
-        protected override List<ChannelUnitDefinition> Channels { get { return function.Channels; } }
+        protected override List<ChannelUnitDefinition> Channels
+        {
+            get { return function.Channels; }
+        }
 
-        protected override OptionalDataSymbolDefinitionBase OptionalDataSymbols { get { return optDataSymDef; } }
+        protected override OptionalDataSymbolDefinitionBase OptionalDataSymbols
+        {
+            get { return optDataSymDef; }
+        }
 
         // Index and time-stamp names, kept in the bound function's sweep and monitor.
         public MultiChannelIvSweepOptionalDataSymbolDefinition OptDataSymDef
         {
             get { return optDataSymDef; }
-            set { Throw.ForNull(value); optDataSymDef = value; Define(function); }
+            set
+            {
+                Throw.ForNull(value);
+                optDataSymDef = value;
+                Define(function);
+            }
         }
 
         public override object Clone()
@@ -83,7 +97,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         }
     }
 
-    /// <summary>Maps the unit names of an imported package onto the rows' units.</summary>
+    /// <summary>
+    /// Maps the unit names of an imported package onto the rows' units.
+    /// </summary>
     public class MultiChannelIvSweepChannelUnitBypass : ChannelUnitBypass
     {
         public MultiChannelIvSweepChannelUnitBypass(MultiChannelIvSweepChannelDefinition definition)

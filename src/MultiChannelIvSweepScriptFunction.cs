@@ -20,22 +20,54 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         /// <summary>The function bound to a test setup; XML goes through Function.</summary>
         public class Binding
         {
-            public Binding() : this(new MultiChannelIvSweepScriptFunction()) { }
+            private MultiChannelIvSweepScriptFunction bound;
 
-            public Binding(MultiChannelIvSweepScriptFunction function) { Function = function; }
+            public Binding()
+                : this(new MultiChannelIvSweepScriptFunction())
+            {
+            }
+
+            public Binding(MultiChannelIvSweepScriptFunction function)
+            {
+                Function = function;
+            }
 
             [XmlIgnore]
-            public MultiChannelIvSweepScriptFunction Bound { get; private set; }
+            public MultiChannelIvSweepScriptFunction Bound
+            {
+                get { return bound; }
+            }
 
-            public MultiChannelIvSweepScriptFunction Function { get { return Bound; } set { Throw.ForNull(value); Bound = value; } }
+            public MultiChannelIvSweepScriptFunction Function
+            {
+                get { return bound; }
+                set
+                {
+                    Throw.ForNull(value);
+                    bound = value;
+                }
+            }
         }
 
-        private const string Primary = "Measurement.Primary.", Secondary = "Measurement.Secondary.";
+        private const string Primary = "Measurement.Primary.";
+        private const string Secondary = "Measurement.Secondary.";
         private const string BiasKey = "Measurement.Bias.";
 
         private readonly ISetupContext context;
+        private readonly NullHrAdcScript hrAdc;
+        private MultiChannelIvSweepMonitorSetup monitor;
+        private List<ChannelUnitDefinition> channels = new List<ChannelUnitDefinition>();
+        private IvSweepTimingScript timing;
+        private HsAdcAutoAveragingScript hsAdcAuto;
+        private HsAdcManualAveragingScript hsAdcManual;
+        private HsAdcPlcAveragingScript hsAdcPlc;
+        private MultiChannelPortScript port;
+        private MultiChannelSpguScript spgu;
 
-        public MultiChannelIvSweepScriptFunction() : this(Setup.GlobalContext) { }
+        public MultiChannelIvSweepScriptFunction()
+            : this(Setup.GlobalContext)
+        {
+        }
 
         public MultiChannelIvSweepScriptFunction(ISetupContext context)
             : base(new MultiChannelIvSweepSourceSetup(new PrimaryMultiChannelIvSweepSetup(new SmuIvSweepRangeSetupSequence()), new SecondaryIvSweepSetup()),
@@ -43,7 +75,14 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         {
             Throw.ForNull(context);
             this.context = context;
-            Spgu = new MultiChannelSpguScript(context);
+            hrAdc = new NullHrAdcScript();
+            monitor = new MultiChannelIvSweepMonitorSetup(new MonitorScriptSequence());
+            timing = new IvSweepTimingScript();
+            hsAdcAuto = new HsAdcAutoAveragingScript();
+            hsAdcManual = new HsAdcManualAveragingScript();
+            hsAdcPlc = new HsAdcPlcAveragingScript();
+            port = new MultiChannelPortScript();
+            spgu = new MultiChannelSpguScript(context);
             SetDefaultChannels(true);
         }
 
@@ -51,14 +90,15 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             : base(x)
         {
             context = x.context;
-            Timing = (IvSweepTimingScript)x.Timing.Clone();
-            HsAdcAuto = (HsAdcAutoAveragingScript)x.HsAdcAuto.Clone();
-            HsAdcManual = (HsAdcManualAveragingScript)x.HsAdcManual.Clone();
-            HsAdcPlc = (HsAdcPlcAveragingScript)x.HsAdcPlc.Clone();
-            Port = (MultiChannelPortScript)x.Port.Clone();
-            Spgu = (MultiChannelSpguScript)x.Spgu.Clone();
-            Monitor = (MultiChannelIvSweepMonitorSetup)x.Monitor.Clone();
-            Channels = x.Channels.ConvertAll(c => (ChannelUnitDefinition)c.Clone());
+            hrAdc = new NullHrAdcScript();
+            timing = (IvSweepTimingScript)x.timing.Clone();
+            hsAdcAuto = (HsAdcAutoAveragingScript)x.hsAdcAuto.Clone();
+            hsAdcManual = (HsAdcManualAveragingScript)x.hsAdcManual.Clone();
+            hsAdcPlc = (HsAdcPlcAveragingScript)x.hsAdcPlc.Clone();
+            port = (MultiChannelPortScript)x.port.Clone();
+            spgu = (MultiChannelSpguScript)x.spgu.Clone();
+            monitor = (MultiChannelIvSweepMonitorSetup)x.monitor.Clone();
+            channels = x.channels.ConvertAll(c => (ChannelUnitDefinition)c.Clone());
         }
 
         // The smallest valid function: one VAR1 channel, no constants.
@@ -71,24 +111,69 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
         // The high-resolution A/D converter stays empty in this test.
         [XmlIgnore]
-        public NullHrAdcScript HrAdc { get; } = new NullHrAdcScript();
+        public NullHrAdcScript HrAdc
+        {
+            get { return hrAdc; }
+        }
 
         [XmlIgnore]
-        public MultiChannelIvSweepMonitorSetup Monitor { get; private set; } = new MultiChannelIvSweepMonitorSetup(new MonitorScriptSequence());
+        public MultiChannelIvSweepMonitorSetup Monitor
+        {
+            get { return monitor; }
+        }
 
-        public SmuSweepRangeScript Range(int index) { return (SmuSweepRangeScript)Sweep.Primary.Sequence[index].Sweep; }
+        public SmuSweepRangeScript Range(int index)
+        {
+            return (SmuSweepRangeScript)Sweep.Primary.Sequence[index].Sweep;
+        }
 
-        internal List<ChannelUnitDefinition> Channels { get; private set; } = new List<ChannelUnitDefinition>();
+        internal List<ChannelUnitDefinition> Channels
+        {
+            get { return channels; }
+        }
 
         // Parts saved as they are, then the XML mirrors.
-        public IvSweepTimingScript Timing { get; set; } = new IvSweepTimingScript();
-        public HsAdcAutoAveragingScript HsAdcAuto { get; set; } = new HsAdcAutoAveragingScript();
-        public HsAdcManualAveragingScript HsAdcManual { get; set; } = new HsAdcManualAveragingScript();
-        public HsAdcPlcAveragingScript HsAdcPlc { get; set; } = new HsAdcPlcAveragingScript();
-        public MultiChannelPortScript Port { get; set; } = new MultiChannelPortScript();
-        public MultiChannelSpguScript Spgu { get; set; }
+        public IvSweepTimingScript Timing
+        {
+            get { return timing; }
+            set { timing = value; }
+        }
 
-        public ChannelUnitDefinition[] ChannelsIO { get { return Channels.ToArray(); } set { Channels = new List<ChannelUnitDefinition>(value ?? new ChannelUnitDefinition[0]); } }
+        public HsAdcAutoAveragingScript HsAdcAuto
+        {
+            get { return hsAdcAuto; }
+            set { hsAdcAuto = value; }
+        }
+
+        public HsAdcManualAveragingScript HsAdcManual
+        {
+            get { return hsAdcManual; }
+            set { hsAdcManual = value; }
+        }
+
+        public HsAdcPlcAveragingScript HsAdcPlc
+        {
+            get { return hsAdcPlc; }
+            set { hsAdcPlc = value; }
+        }
+
+        public MultiChannelPortScript Port
+        {
+            get { return port; }
+            set { port = value; }
+        }
+
+        public MultiChannelSpguScript Spgu
+        {
+            get { return spgu; }
+            set { spgu = value; }
+        }
+
+        public ChannelUnitDefinition[] ChannelsIO
+        {
+            get { return channels.ToArray(); }
+            set { channels = new List<ChannelUnitDefinition>(value ?? new ChannelUnitDefinition[0]); }
+        }
 
         // Locus, scale and step count; the ranges stay.
         public PrimaryMultiChannelIvSweepSetup PrimaryIO
@@ -103,22 +188,50 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         }
 
         [XmlArrayItem(typeof(SmuIvSweepRangeSetup))]
-        public SmuIvSweepRangeSetup[] RangesIO { get { return Sweep.Primary.Sequence.SetupSequenceIO; } set { Sweep.Primary.Sequence.SetupSequenceIO = value; } }
+        public SmuIvSweepRangeSetup[] RangesIO
+        {
+            get { return Sweep.Primary.Sequence.SetupSequenceIO; }
+            set { Sweep.Primary.Sequence.SetupSequenceIO = value; }
+        }
 
-        public SmuSecondarySweepSetup SecondaryIO { get { return Sweep.Secondary.Sweep; } set { Sweep.Secondary.Sweep = Verify.NotNull(value); } }
+        public SmuSecondarySweepSetup SecondaryIO
+        {
+            get { return Sweep.Secondary.Sweep; }
+            set { Sweep.Secondary.Sweep = Verify.NotNull(value); }
+        }
 
         // Text: the bias switch enum has the same XML name.
-        public string SecondaryEffectiveIO { get { return Sweep.Secondary.Effective.ToString(); } set { Sweep.Secondary.Effective = (SecondaryIvSweepSetup.SetupSwitch)Enum.Parse(typeof(SecondaryIvSweepSetup.SetupSwitch), value); } }
+        public string SecondaryEffectiveIO
+        {
+            get { return Sweep.Secondary.Effective.ToString(); }
+            set { Sweep.Secondary.Effective = (SecondaryIvSweepSetup.SetupSwitch)Enum.Parse(typeof(SecondaryIvSweepSetup.SetupSwitch), value); }
+        }
 
         [XmlArrayItem(typeof(SmuIvBiasScript))]
-        public ChannelUnitBiasSetup[] BiasIO { get { return Bias.Sequence.SetupSequenceIO; } set { Bias.Sequence.SetupSequenceIO = value; } }
+        public ChannelUnitBiasSetup[] BiasIO
+        {
+            get { return Bias.Sequence.SetupSequenceIO; }
+            set { Bias.Sequence.SetupSequenceIO = value; }
+        }
 
         [XmlArrayItem(typeof(SmuIvMonitorScript))]
-        public ChannelUnitMonitorSetup[] MonitorIO { get { return Monitor.Sequence.SetupSequenceIO; } set { Monitor.Sequence.SetupSequenceIO = value; } }
+        public ChannelUnitMonitorSetup[] MonitorIO
+        {
+            get { return monitor.Sequence.SetupSequenceIO; }
+            set { monitor.Sequence.SetupSequenceIO = value; }
+        }
 
-        public string IndexNameIO { get { return Sweep.IndexName; } set { Sweep.IndexName = value; } }
+        public string IndexNameIO
+        {
+            get { return Sweep.IndexName; }
+            set { Sweep.IndexName = value; }
+        }
 
-        public string TimeStampNameIO { get { return Monitor.TimeStampName; } set { Monitor.TimeStampName = value; } }
+        public string TimeStampNameIO
+        {
+            get { return monitor.TimeStampName; }
+            set { monitor.TimeStampName = value; }
+        }
 
         public override object Clone()
         {
@@ -129,14 +242,14 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public override void Preset(ISetupContext context)
         {
             base.Preset(context);
-            Timing.Preset();
-            HsAdcAuto.Preset();
-            HsAdcManual.Preset();
-            HsAdcPlc.Preset();
+            timing.Preset();
+            hsAdcAuto.Preset();
+            hsAdcManual.Preset();
+            hsAdcPlc.Preset();
             Sweep.Primary.Sequence.Clear();
             Bias.Sequence.Clear();
-            Monitor.Sequence.Clear();
-            Port.Sequence.Clear();
+            monitor.Sequence.Clear();
+            port.Sequence.Clear();
             SetDefaultChannels(true);
         }
 
@@ -144,14 +257,17 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         {
             Throw.ForNull(context);
             foreach (SmuIvSweepRangeSetup range in RangesIO) {
-                (range.Sweep as IScript)?.Evaluate(context);
+                IScript script = range.Sweep as IScript;
+                if (script != null) {
+                    script.Evaluate(context);
+                }
             }
-            Timing.Evaluate(context);
-            HsAdcAuto.Evaluate(context);
-            HsAdcManual.Evaluate(context);
-            HsAdcPlc.Evaluate(context);
-            Port.Evaluate(context);
-            Spgu.Evaluate(context);
+            timing.Evaluate(context);
+            hsAdcAuto.Evaluate(context);
+            hsAdcManual.Evaluate(context);
+            hsAdcPlc.Evaluate(context);
+            port.Evaluate(context);
+            spgu.Evaluate(context);
         }
 
         // Every part but the monitors (the rows make them); ranges, biases and ports by position.
@@ -187,10 +303,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 }
             }
 
-            Timing.Pack(package);
-            ScriptParameter.PackHsAdc(package, HsAdcAuto, HsAdcManual, HsAdcPlc);
-            Port.Pack(package);
-            Spgu.Pack(package);
+            timing.Pack(package);
+            ScriptParameter.PackHsAdc(package, hsAdcAuto, hsAdcManual, hsAdcPlc);
+            port.Pack(package);
+            spgu.Pack(package);
         }
 
         // Into the ranges, biases and ports the rows made, by position; port units translated.
@@ -200,8 +316,14 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             Throw.ForNull(translations);
             PrimaryMultiChannelIvSweepSetup primary = Sweep.Primary;
             IDescriptor found;
-            if ((found = SweepMode.FindInLoci(ReadString(package, Primary + "Locus", 0))) != null) primary.Locus = found;
-            if ((found = SweepScale.FindInSet(ReadString(package, Primary + "Scale", 0))) != null) primary.Scale = found;
+            found = SweepMode.FindInLoci(ReadString(package, Primary + "Locus", 0));
+            if (found != null) {
+                primary.Locus = found;
+            }
+            found = SweepScale.FindInSet(ReadString(package, Primary + "Scale", 0));
+            if (found != null) {
+                primary.Scale = found;
+            }
             ScriptParameter.Unpack(package, Primary + "StepCount", 0, null, v => primary.StepCount = v);
             for (int i = 0; i < primary.Sequence.Count; ++i) {
                 SmuSweepRangeScript range = primary.Sequence[i].Sweep as SmuSweepRangeScript;
@@ -223,16 +345,19 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             for (int i = 0; i < Bias.Sequence.Count; ++i) {
                 SmuIvBiasSetup bias = Bias.Sequence[i] as SmuIvBiasSetup;
                 if (bias != null) {
-                    if ((found = BiasSourceMode.FindInSet(ReadString(package, BiasKey + "SourceMode", i))) != null) bias.Bias.SourceMode = found;
+                    found = BiasSourceMode.FindInSet(ReadString(package, BiasKey + "SourceMode", i));
+                    if (found != null) {
+                        bias.Bias.SourceMode = found;
+                    }
                     ScriptParameter.Unpack(package, BiasKey + "Source", i, null, v => bias.Bias.Source = v);
                     ScriptParameter.Unpack(package, BiasKey + "Compliance", i, null, v => bias.Bias.Compliance = v);
                 }
             }
 
-            Timing.Unpack(package);
-            ScriptParameter.UnpackHsAdc(package, HsAdcAuto, HsAdcManual, HsAdcPlc);
-            Port.Unpack(package, translations);
-            Spgu.Unpack(package);
+            timing.Unpack(package);
+            ScriptParameter.UnpackHsAdc(package, hsAdcAuto, hsAdcManual, hsAdcPlc);
+            port.Unpack(package, translations);
+            spgu.Unpack(package);
         }
 
         // Rows into ranges (VAR1), secondary (VAR2), biases (CONST), monitors and ports (all). Items
@@ -241,21 +366,26 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         {
             SmuIvSweepRangeSetupSequence ranges = Sweep.Primary.Sequence;
             SmuSecondarySweepSetup secondary = Sweep.Secondary.Sweep;
-            object[] oldRanges = ranges.SetupSequenceIO, oldBiases = Bias.Sequence.SetupSequenceIO;
-            object[] oldMonitors = Monitor.Sequence.SetupSequenceIO, oldPorts = Port.Sequence.SetupSequenceIO;
+            object[] oldRanges = ranges.SetupSequenceIO;
+            object[] oldBiases = Bias.Sequence.SetupSequenceIO;
+            object[] oldMonitors = monitor.Sequence.SetupSequenceIO;
+            object[] oldPorts = port.Sequence.SetupSequenceIO;
             ranges.Clear();
             Bias.Sequence.Clear();
-            Monitor.Sequence.Clear();
-            Port.Sequence.Clear();
+            monitor.Sequence.Clear();
+            port.Sequence.Clear();
             secondary.Enabled = false;
 
-            foreach (ChannelUnitDefinition channel in Channels) {
+            foreach (ChannelUnitDefinition channel in channels) {
                 SmuDescriptor unit = channel.Unit;
                 bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
                 switch (channel.Function) {
                     case ChannelUnitDefinition.ChannelFunction.VAR1:
-                        SmuIvSweepRangeSetup range = ScriptParameter.Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, unit, r => r.Sweep.SmuDscr, Channels, ranges.Add);
-                        if (range == null) ranges.Add(range = new SmuIvSweepRangeSetup(new SmuSweepRangeScript()));
+                        SmuIvSweepRangeSetup range = ScriptParameter.Take<SmuIvSweepRangeSetup>(oldRanges, ranges.Count, unit, r => r.Sweep.SmuDscr, channels, ranges.Add);
+                        if (range == null) {
+                            range = new SmuIvSweepRangeSetup(new SmuSweepRangeScript());
+                            ranges.Add(range);
+                        }
                         range.Sweep.SmuDscr = unit;
                         range.Sweep.DatumName = channel.DatumName;
                         range.Effective = v ? SmuIvSweepRangeSetup.SetupSwitch.V : SmuIvSweepRangeSetup.SetupSwitch.I;
@@ -267,7 +397,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.V : SecondaryIvSweepSetup.SetupSwitch.I;
                         break;
                     case ChannelUnitDefinition.ChannelFunction.CONST:
-                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, unit, b => b.Bias.SmuDscr, Channels, Bias.Sequence.Add)
+                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, unit, b => b.Bias.SmuDscr, channels, Bias.Sequence.Add)
                             ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
                         bias.Bias.SmuDscr = unit;
                         bias.Bias.DatumName = channel.DatumName;
@@ -276,15 +406,15 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         bias.Dependent = false;
                         break;
                 }
-                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, Monitor.Sequence.Count, unit, m => m.SmuDscr, Channels, Monitor.Sequence.Add)
-                    ?? (SmuIvMonitorSetup)Monitor.Sequence.Add(context, unit);
+                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, unit, m => m.SmuDscr, channels, monitor.Sequence.Add)
+                    ?? (SmuIvMonitorSetup)monitor.Sequence.Add(context, unit);
                 item.SmuDscr = unit;
                 item.VName = channel.VName;
                 item.IName = channel.IName;
 
                 SmuPortScript smuPort = ScriptParameter.Take<SmuPortScript>(oldPorts, -1,
-                    p => string.Equals(p.SmuDscrScript ?? p.SmuDscr.Name, channel.UnitIO, StringComparison.OrdinalIgnoreCase), null, Port.Sequence.Add)
-                    ?? (SmuPortScript)Port.Sequence.Add(context, unit);
+                    p => string.Equals(p.SmuDscrScript ?? p.SmuDscr.Name, channel.UnitIO, StringComparison.OrdinalIgnoreCase), null, port.Sequence.Add)
+                    ?? (SmuPortScript)port.Sequence.Add(context, unit);
                 smuPort.SmuDscr = unit;
                 smuPort.SmuDscrScript = channel.UnitScript;
             }
@@ -294,21 +424,21 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         protected override void CollectDatumNames(IList<string> names)
         {
             base.CollectDatumNames(names);
-            for (int i = 0; i < Monitor.Sequence.Count; ++i) {
-                SmuIvMonitorSetup item = Monitor.Sequence[i] as SmuIvMonitorSetup;
+            for (int i = 0; i < monitor.Sequence.Count; ++i) {
+                SmuIvMonitorSetup item = monitor.Sequence[i] as SmuIvMonitorSetup;
                 if (item != null) {
                     names.Add(item.VName);
                     names.Add(item.IName);
                 }
             }
-            names.Add(Monitor.TimeStampName);
+            names.Add(monitor.TimeStampName);
             names.Add(Sweep.IndexName);
         }
 
         // The default table, then applied.
         private void SetDefaultChannels(bool withConstant)
         {
-            Channels = ChannelUnitDefinition.CreateDefaultTable(withConstant);
+            channels = ChannelUnitDefinition.CreateDefaultTable(withConstant);
             ApplyChannels();
         }
 
@@ -327,30 +457,72 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
     [XmlRoot("SmuSweepRangeScript", Namespace = "Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix")]
     public class SmuSweepRangeScript : SmuSweepRangeSetup, IScript
     {
-        public SmuSweepRangeScript() { }
+        private string startScript;
+        private string stopScript;
+        private string complianceScript;
+
+        public SmuSweepRangeScript()
+        {
+        }
 
         protected SmuSweepRangeScript(SmuSweepRangeScript x)
             : base(x)
         {
-            StartScript = x.StartScript;
-            StopScript = x.StopScript;
-            ComplianceScript = x.ComplianceScript;
+            startScript = x.startScript;
+            stopScript = x.stopScript;
+            complianceScript = x.complianceScript;
         }
 
         [XmlIgnore]
-        public override IQualifiedDouble Start { get { return base.Start; } set { base.Start = value; StartScript = null; } }
+        public override IQualifiedDouble Start
+        {
+            get { return base.Start; }
+            set
+            {
+                base.Start = value;
+                startScript = null;
+            }
+        }
 
-        public string StartScript { get; set; }
+        public string StartScript
+        {
+            get { return startScript; }
+            set { startScript = value; }
+        }
 
         [XmlIgnore]
-        public override IQualifiedDouble Stop { get { return base.Stop; } set { base.Stop = value; StopScript = null; } }
+        public override IQualifiedDouble Stop
+        {
+            get { return base.Stop; }
+            set
+            {
+                base.Stop = value;
+                stopScript = null;
+            }
+        }
 
-        public string StopScript { get; set; }
+        public string StopScript
+        {
+            get { return stopScript; }
+            set { stopScript = value; }
+        }
 
         [XmlIgnore]
-        public override IQualifiedDouble Compliance { get { return base.Compliance; } set { base.Compliance = value; ComplianceScript = null; } }
+        public override IQualifiedDouble Compliance
+        {
+            get { return base.Compliance; }
+            set
+            {
+                base.Compliance = value;
+                complianceScript = null;
+            }
+        }
 
-        public string ComplianceScript { get; set; }
+        public string ComplianceScript
+        {
+            get { return complianceScript; }
+            set { complianceScript = value; }
+        }
 
         public override object Clone()
         {
@@ -361,9 +533,15 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public void Evaluate(IScriptContext context)
         {
             Throw.ForNull(context);
-            if (StartScript != null) base.Start = context.EvaluateAsNumeric(StartScript);
-            if (StopScript != null) base.Stop = context.EvaluateAsNumeric(StopScript);
-            if (ComplianceScript != null) base.Compliance = context.EvaluateAsNumeric(ComplianceScript);
+            if (startScript != null) {
+                base.Start = context.EvaluateAsNumeric(startScript);
+            }
+            if (stopScript != null) {
+                base.Stop = context.EvaluateAsNumeric(stopScript);
+            }
+            if (complianceScript != null) {
+                base.Compliance = context.EvaluateAsNumeric(complianceScript);
+            }
         }
     }
 }

@@ -54,12 +54,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             set { sourcesScript = value; }
         }
 
-        public string ComplianceScript
-        {
-            get { return complianceScript; }
-            set { complianceScript = value; }
-        }
-
         public override object Clone()
         {
             return new SmuIvListSweepScript(this);

@@ -19,12 +19,6 @@ namespace Agilent.B1500.DataModels
     // Filler value of a qualified double table.
     public class QualifiedDouble
     {
-        public double Value { get; set; }
-
-        public QualifiedDouble()
-        {
-            Value = double.NaN;
-        }
     }
 
     // Base of the two qualified double kinds.
@@ -32,17 +26,9 @@ namespace Agilent.B1500.DataModels
     {
         public double Value { get; set; }
 
-        public bool IsValid { get; set; }
-
-        protected QualifiedDoubleBase()
-        {
-            IsValid = true;
-        }
-
         protected QualifiedDoubleBase(double value, InvalidValidityQualifier qualifier)
         {
             Value = value;
-            IsValid = qualifier == null;
         }
 
         public object Clone()
@@ -59,10 +45,6 @@ namespace Agilent.B1500.DataModels
     // A floating point value.
     public class FullScaleQualifiedDouble : QualifiedDoubleBase
     {
-        public FullScaleQualifiedDouble()
-        {
-        }
-
         public FullScaleQualifiedDouble(double value)
             : base(value, null)
         {
@@ -77,10 +59,6 @@ namespace Agilent.B1500.DataModels
     // An integral value.
     public class IntegralQualifiedDouble : QualifiedDoubleBase
     {
-        public IntegralQualifiedDouble()
-        {
-        }
-
         public IntegralQualifiedDouble(double value)
             : base(Math.Round(value), null)
         {
@@ -103,11 +81,6 @@ namespace Agilent.B1500.DataModels
         {
             rows.Add(values == null ? new double[0] : (double[])values.Clone());
             Filler = filler ?? new QualifiedDouble();
-        }
-
-        public int Count
-        {
-            get { return rows.Count; }
         }
 
         public double[] this[int row]
@@ -202,10 +175,6 @@ namespace Agilent.B1500.DataModels
     public class DatumDescriptor
     {
         public string Name { get; set; }
-
-        public DatumDescriptor()
-        {
-        }
 
         public DatumDescriptor(string name)
         {
@@ -313,17 +282,7 @@ namespace Agilent.B1500.DataModels
 
         public bool Contains(IDescriptor item)
         {
-            return item != null && Find(item.Name) != null;
-        }
-
-        public IDescriptor Find(string name)
-        {
-            if (name == null)
-                return null;
-            foreach (IDescriptor d in items)
-                if (string.Equals(d.Name, name.Trim(), StringComparison.OrdinalIgnoreCase))
-                    return d;
-            return null;
+            return item != null && DescriptorFinder.Find(item.Name, this) != null;
         }
     }
 

@@ -26,7 +26,7 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics
         // The switch of that name (ignoring case), or null.
         public static Switch FindInSet(string name)
         {
-            return (Switch)set.Find(name);
+            return (Switch)DescriptorFinder.Find(name, set);
         }
     }
 
@@ -47,7 +47,7 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics
 
         public static IDescriptor FindInSet(string name)
         {
-            return set.Find(name);
+            return DescriptorFinder.Find(name, set);
         }
     }
 
@@ -66,7 +66,7 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics
 
         public static IDescriptor FindInLoci(string name)
         {
-            return loci.Find(name);
+            return DescriptorFinder.Find(name, loci);
         }
     }
 
@@ -87,7 +87,7 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics
 
         public static IDescriptor FindInSet(string name)
         {
-            return set.Find(name);
+            return DescriptorFinder.Find(name, set);
         }
 
         // Points a decade of a log scale; 0 for LINEAR or an unknown scale.
@@ -112,11 +112,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics
         {
             get { return set; }
         }
-
-        public static IDescriptor FindInSet(string name)
-        {
-            return set.Find(name);
-        }
     }
 
     // Source modes of a constant (bias) SMU.
@@ -135,7 +130,7 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics
 
         public static IDescriptor FindInSet(string name)
         {
-            return set.Find(name);
+            return DescriptorFinder.Find(name, set);
         }
     }
 

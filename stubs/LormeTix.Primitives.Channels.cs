@@ -113,11 +113,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         public SmuBiasSetup Bias
         {
             get { return bias; }
-            set
-            {
-                if (value == null) throw new ArgumentNullException("value");
-                bias = value;
-            }
         }
 
         public virtual SmuBiasSetup BiasIO
@@ -396,7 +391,7 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
 
             public static IDescriptor FindInSet(string name)
             {
-                return set.Find(name);
+                return DescriptorFinder.Find(name, set);
             }
         }
 

@@ -63,11 +63,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         {
             return new IvListSweepSourceSetup(this);
         }
-
-        public virtual void Preset()
-        {
-            primary.Preset();
-        }
     }
 
     // The primary list channels and the sweep control. Defaults: stop condition NONE, post output START, bias retention OFF.
@@ -163,11 +158,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         {
         }
 
-        protected SmuIvListSweepSetupSequence(SmuIvListSweepSetup[] setups)
-        {
-            ReplaceItems(setups);
-        }
-
         protected SmuIvListSweepSetupSequence(SmuIvListSweepSetupSequence x)
             : base(x)
         {
@@ -223,12 +213,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             }
         }
 
-        public virtual SmuListSweepSetup SweepIO
-        {
-            get { return sweep; }
-            set { if (value != null) sweep = value; }
-        }
-
         public abstract void Pack(IParameterPack package, int index);
 
         public abstract void Unpack(IParameterPack package, int index);
@@ -270,12 +254,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { smuDscr = SweepSeries.Smu(value); }
         }
 
-        public string SmuDscrIO
-        {
-            get { return smuDscr.Name; }
-            set { smuDscr = SmuDescriptor.FromName(value); }
-        }
-
         public virtual string DatumName
         {
             get { return datumName; }
@@ -294,23 +272,11 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             }
         }
 
-        public double[] SourcesIO
-        {
-            get { return sources; }
-            set { sources = value ?? new double[0]; }
-        }
-
         [XmlIgnore]
         public virtual IQualifiedDouble Compliance
         {
             get { return compliance; }
             set { compliance = SweepSeries.Value(value, "value"); }
-        }
-
-        public double ComplianceIO
-        {
-            get { return compliance.Value; }
-            set { compliance = new FullScaleQualifiedDouble(value); }
         }
     }
 
@@ -401,31 +367,11 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { smuDscr = SweepSeries.Smu(value); }
         }
 
-        public string SmuDscrIO
-        {
-            get { return smuDscr.Name; }
-            set { smuDscr = SmuDescriptor.FromName(value); }
-        }
-
-        // Steps of the list (length of the first row). Setting it cuts or pads every row (with its last value).
+        // Steps of the list (length of the first row).
         [XmlIgnore]
         public int Count
         {
             get { return sources.Length > 0 && sources[0] != null ? sources[0].Length : 0; }
-            set
-            {
-                if (value < 0)
-                    throw new ArgumentOutOfRangeException("value", value, "The step count must not be negative.");
-                if (sources.Length == 0)
-                    sources = new double[][] { new double[0] };
-                for (int row = 0; row < sources.Length; row++) {
-                    double[] old = sources[row] ?? new double[0];
-                    double[] resized = new double[value];
-                    for (int i = 0; i < value; i++)
-                        resized[i] = i < old.Length ? old[i] : (old.Length > 0 ? old[old.Length - 1] : 0.0);
-                    sources[row] = resized;
-                }
-            }
         }
 
         // Source values, one row a channel (a copy is stored).
@@ -440,12 +386,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             }
         }
 
-        public double[][] SourcesIO
-        {
-            get { return sources; }
-            set { sources = value ?? new double[0][]; }
-        }
-
         [XmlIgnore]
         public virtual IQualifiedDouble Compliance
         {
@@ -453,10 +393,13 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { compliance = SweepSeries.Value(value, "value"); }
         }
 
-        public double ComplianceIO
+        public virtual void Preset()
         {
-            get { return compliance.Value; }
-            set { compliance = new FullScaleQualifiedDouble(value); }
+            enabled = false;
+            datumName = string.Empty;
+            smuDscr = SmuDescriptor.CreateVirtual();
+            sources = new double[][] { new double[] { 0.0, 0.5, 1.0 } };
+            compliance = new FullScaleQualifiedDouble(0.1);
         }
 
         private static double[][] CopyOf(double[][] value)

@@ -14,11 +14,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         private SecondaryIvSweepSetup secondary;
         private string indexName;
 
-        public MultiChannelIvSweepSourceSetup()
-            : this(new PrimaryMultiChannelIvSweepSetup(), new SecondaryIvSweepSetup())
-        {
-        }
-
         public MultiChannelIvSweepSourceSetup(PrimaryMultiChannelIvSweepSetup primary, SecondaryIvSweepSetup secondary)
         {
             Primary = primary;
@@ -189,11 +184,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         {
         }
 
-        public SmuIvSweepRangeSetupSequence(SmuIvSweepRangeSetup[] setups)
-        {
-            ReplaceItems(setups);
-        }
-
         protected SmuIvSweepRangeSetupSequence(SmuIvSweepRangeSetupSequence x)
             : base(x)
         {
@@ -224,14 +214,12 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
     // One primary channel of a multi channel sweep.
     public class SmuIvSweepRangeSetup : ICloneable
     {
-        // Which output the channel forces: V/SV voltage, I/SI current. (XML name kept apart from the bias switch.)
+        // Which output the channel forces: V voltage, I current. (XML name kept apart from the bias switch.)
         [XmlType("SmuIvSweepRangeSetupSwitch")]
         public enum SetupSwitch
         {
             V,
             I,
-            SV = V,
-            SI = I,
         }
 
         private SmuSweepRangeSetup sweep;
@@ -437,11 +425,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
     // The SPGU (pulse generator) part of a multi channel function; no settings in this stand-in.
     public class MultiChannelSpguSetup : ICloneable
     {
-        public MultiChannelSpguSetup()
-            : this(new NullSetupContext())
-        {
-        }
-
         protected MultiChannelSpguSetup(ISetupContext context)
         {
         }

@@ -21,11 +21,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterf
         {
             get { return set; }
         }
-
-        public static IDescriptor FindInSet(string name)
-        {
-            return set.Find(name);
-        }
     }
 
     // What an SMU can do.
@@ -96,12 +91,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterf
             get { return name == VirtualName; }
         }
 
-        // Unit number 1..10; 0 for the virtual SMU.
-        public int Number
-        {
-            get { return IsVirtual ? 0 : int.Parse(name.Substring(3), System.Globalization.CultureInfo.InvariantCulture); }
-        }
-
         public static SmuDescriptor CreateVirtual()
         {
             return new SmuDescriptor(VirtualName, new SmuQualifier(SmuOutputMode.Set));
@@ -164,21 +153,9 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterf
             get { return items[index]; }
         }
 
-        public void Add(SmuDescriptor smu)
-        {
-            if (smu == null)
-                throw new ArgumentNullException("smu");
-            items.Add(smu);
-        }
-
         public void RemoveAt(int index)
         {
             items.RemoveAt(index);
-        }
-
-        public bool Contains(SmuDescriptor smu)
-        {
-            return items.Contains(smu);
         }
     }
 }

@@ -98,11 +98,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         private SecondaryIvSweepSetup secondary;
         private string indexName;
 
-        public IvSweepSourceSetup()
-            : this(new PrimaryIvSweepSetup(), new SecondaryIvSweepSetup())
-        {
-        }
-
         public IvSweepSourceSetup(PrimaryIvSweepSetup primary, SecondaryIvSweepSetup secondary)
         {
             Primary = primary;
@@ -162,22 +157,15 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
 
     public class PrimaryIvSweepSetup : ICloneable
     {
-        // Which output the sweep forces: SV/V voltage, SI/I current.
+        // Which output the sweep forces: SV voltage, SI current.
         public enum SetupSwitch
         {
             SV,
             SI,
-            V = SV,
-            I = SI,
         }
 
         private SmuPrimarySweepSetup sweep;
         private SetupSwitch effective;
-
-        public PrimaryIvSweepSetup()
-            : this(new SmuPrimaryISweepSetup())
-        {
-        }
 
         public PrimaryIvSweepSetup(SmuPrimarySweepSetup sweep)
         {
@@ -460,11 +448,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             new FullScaleQualifiedDouble(0.1),
             new FullScaleQualifiedDouble(1.0),
         };
-
-        public SmuPrimaryISweepSetup()
-            : this(new NullSetupContext(), SmuDescriptor.CreateVirtual(), new SmuSynchronousISweepSetup())
-        {
-        }
 
         protected SmuPrimaryISweepSetup(ISetupContext context, SmuDescriptor smuDscr, SmuSynchronousISweepSetup synchronous)
             : base(context, smuDscr, synchronous)
@@ -787,21 +770,11 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { smuDscr = SmuDescriptor.FromName(value); }
         }
 
-        // Number of steps (0 when it cannot be computed). Setting it recomputes the step width
-        // from start and stop (a count of 1 makes stop equal start).
+        // Number of steps (0 when it cannot be computed).
         [XmlIgnore]
         public int Count
         {
             get { return SweepSeries.ToInt(StepCount); }
-            set
-            {
-                if (value < 1)
-                    throw new ArgumentOutOfRangeException("value", value, "The step count must be at least 1.");
-                if (value == 1)
-                    stop = (IQualifiedDouble)start.Clone();
-                else
-                    stepWidth = new FullScaleQualifiedDouble(Math.Abs(stop.Value - start.Value) / (value - 1));
-            }
         }
 
         [XmlIgnore]

@@ -29,11 +29,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         private IQualifiedDouble holdTime;
         private IQualifiedDouble delayTime;
 
-        public IvSweepTimingSetup()
-            : this(new NullSetupContext())
-        {
-        }
-
         protected IvSweepTimingSetup(ISetupContext context)
         {
             holdTime = new FullScaleQualifiedDouble(0.0);
@@ -91,11 +86,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         private QualifiedDoubleTable delayTime;
         private IQualifiedDouble delayTimeSclr;
 
-        public IvListSweepTimingSetup()
-            : this(new NullSetupContext())
-        {
-        }
-
         protected IvListSweepTimingSetup(ISetupContext context)
         {
             holdTime = new FullScaleQualifiedDouble(0.0);
@@ -122,12 +112,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { holdTime = TimingValues.Time(value); }
         }
 
-        public double HoldTimeIO
-        {
-            get { return holdTime.Value; }
-            set { holdTime = new FullScaleQualifiedDouble(value); }
-        }
-
         // Delay times, one a list point, in row 0.
         [XmlIgnore]
         public virtual QualifiedDoubleTable DelayTime
@@ -142,12 +126,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
                         throw new ArgumentOutOfRangeException("value", d, "A time must not be negative.");
                 delayTime = value;
             }
-        }
-
-        public double[] DelayTimeIO
-        {
-            get { return delayTime[0]; }
-            set { delayTime = new QualifiedDoubleTable(value ?? new double[0], new QualifiedDouble()); }
         }
 
         [XmlIgnore]
@@ -167,14 +145,13 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
 
     // ---------- A/D converter coefficients ----------
 
-    // A coefficient with its allowed range; CommitSetting checks it and keeps it as the committed value.
+    // A coefficient with its allowed range, which CommitSetting checks.
     public abstract class AdcCoefficientSetup : ICloneable
     {
         private readonly double defaultCoeff;
         private readonly double minimum;
         private readonly double maximum;
         private IQualifiedDouble coeff;
-        private IQualifiedDouble committedCoeff;
 
         protected AdcCoefficientSetup(double defaultCoeff, double minimum, double maximum)
         {
@@ -182,7 +159,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             this.minimum = minimum;
             this.maximum = maximum;
             coeff = new FullScaleQualifiedDouble(defaultCoeff);
-            committedCoeff = new FullScaleQualifiedDouble(defaultCoeff);
         }
 
         protected AdcCoefficientSetup(AdcCoefficientSetup x)
@@ -191,7 +167,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             minimum = x.minimum;
             maximum = x.maximum;
             coeff = (IQualifiedDouble)x.coeff.Clone();
-            committedCoeff = (IQualifiedDouble)x.committedCoeff.Clone();
         }
 
         public abstract object Clone();
@@ -214,26 +189,18 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { coeff = new FullScaleQualifiedDouble(value); }
         }
 
-        // The coefficient of the last CommitSetting.
-        [XmlIgnore]
-        public IQualifiedDouble CommittedCoeff
-        {
-            get { return committedCoeff; }
-        }
-
         public virtual void Preset()
         {
             Coeff = new FullScaleQualifiedDouble(defaultCoeff);
         }
 
-        // Checks the coefficient against the range and stores it as the committed one.
+        // Checks the coefficient against the range.
         protected void CommitSetting()
         {
             double value = coeff.Value;
             if (double.IsNaN(value) || value < minimum || value > maximum)
                 throw new ArgumentOutOfRangeException("Coeff", value,
                     string.Format(CultureInfo.InvariantCulture, "The coefficient must be from {0} to {1}.", minimum, maximum));
-            committedCoeff = (IQualifiedDouble)coeff.Clone();
         }
     }
 
@@ -256,7 +223,7 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
 
             public static IDescriptor FindInSet(string name)
             {
-                return set.Find(name);
+                return DescriptorFinder.Find(name, set);
             }
         }
 
@@ -393,11 +360,6 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
         private HrAdcPlcIntegTimeSetup plc;
         private IDescriptor mode;
         private IDescriptor autoZeroSwitch;
-
-        public HrAdcSetup()
-            : this(new NullSetupContext(), new HrAdcAutoIntegTimeSetup(), new HrAdcManualIntegTimeSetup(), new HrAdcPlcIntegTimeSetup())
-        {
-        }
 
         protected HrAdcSetup(ISetupContext context, HrAdcAutoIntegTimeSetup auto, HrAdcManualIntegTimeSetup manual, HrAdcPlcIntegTimeSetup plc)
         {

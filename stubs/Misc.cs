@@ -26,17 +26,8 @@ namespace Agilent.B1500.Nls
     // A localized host error.
     public class NlsException : SystemException
     {
-        public NlsException()
-        {
-        }
-
         public NlsException(string message)
             : base(message)
-        {
-        }
-
-        public NlsException(string message, Exception inner)
-            : base(message, inner)
         {
         }
     }
@@ -188,11 +179,6 @@ namespace Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterfa
         public int Count
         {
             get { return labels.Count; }
-        }
-
-        public string this[int index]
-        {
-            get { return labels[index]; }
         }
 
         // Adds a label unless it is null, empty or already pooled.

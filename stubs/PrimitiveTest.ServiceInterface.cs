@@ -215,11 +215,6 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface
             : base(message)
         {
         }
-
-        public ChannelDefinitionException(string message, Exception inner)
-            : base(message, inner)
-        {
-        }
     }
 
     // A channel table error, so a save lets it pass while an evaluation or an export refuses it.
@@ -233,12 +228,9 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface
 
     public class NonSmuDescriptorScriptException : Exception
     {
-        public string Script { get; private set; }
-
         public NonSmuDescriptorScriptException(string script)
             : base(string.Format("'{0}' does not evaluate to an SMU descriptor.", script))
         {
-            Script = script;
         }
     }
 }

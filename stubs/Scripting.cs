@@ -1,7 +1,9 @@
 // Stand-in for the host application: script values, labels and a script context. Not the real host code.
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 using Agilent.B1500.DataModels;
 using Agilent.B1500.Test.Methods;
@@ -104,7 +106,7 @@ namespace Agilent.B1500.Scripting
             if (value is IQualifiedDouble)
                 return (IQualifiedDouble)((IQualifiedDouble)value).Clone();
             double result;
-            if (script == null || !new Arithmetic(script, this).TryEvaluate(out result))
+            if (script == null || !TryCompute(script, out result))
                 throw new NonNumericScriptException(script);
             return new FullScaleQualifiedDouble(result);
         }
@@ -172,127 +174,46 @@ namespace Agilent.B1500.Scripting
             return new QualifiedDoubleVectorCollection(new IQualifiedDouble[][] { row });
         }
 
-        // Recursive descent over: sum = product {(+|-) product}; product = unary {(*|/) unary};
-        // unary = (+|-) unary | number | name | ( sum ).
-        private sealed class Arithmetic
+        // Numbers and names become doubles in E notation, which Compute reads as doubles;
+        // blanks become spaces; any other character (quotes included) fails the script.
+        private static readonly Regex Token = new Regex(@"(?<number>[0-9.]+(?:[eE][+-]?[0-9]+)?)|(?<name>[\p{L}_][\p{L}\p{Nd}_]*)|(?<blank>\s+)|[^+\-*/()]");
+
+        private bool TryCompute(string script, out double result)
         {
-            private readonly string text;
-            private readonly ScriptContext context;
-            private int position;
-
-            public Arithmetic(string text, ScriptContext context)
+            result = 0.0;
+            bool numeric = true;
+            string expression = Token.Replace(script, match =>
             {
-                this.text = text;
-                this.context = context;
+                if (match.Groups["blank"].Success)
+                    return " ";
+                double number = 0.0;
+                if (match.Groups["number"].Success)
+                    numeric &= double.TryParse(match.Value, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
+                else
+                    numeric &= match.Groups["name"].Success && TryGetNumber(match.Value, out number);
+                return Format(number);
+            });
+            if (!numeric)
+                return false;
+            try
+            {
+                result = Convert.ToDouble(new DataTable().Compute(expression, string.Empty), CultureInfo.InvariantCulture);
+                return true;
             }
-
-            public bool TryEvaluate(out double result)
+            catch (Exception e) when (e is InvalidExpressionException || e is FormatException || e is InvalidCastException || e is OverflowException)
             {
-                result = 0.0;
-                position = 0;
-                if (!TrySum(out result))
-                    return false;
-                SkipBlanks();
-                return position == text.Length;
-            }
-
-            private bool TrySum(out double result)
-            {
-                if (!TryProduct(out result))
-                    return false;
-                while (true)
-                {
-                    char op = Peek();
-                    if (op != '+' && op != '-')
-                        return true;
-                    position++;
-                    double right;
-                    if (!TryProduct(out right))
-                        return false;
-                    result = op == '+' ? result + right : result - right;
-                }
-            }
-
-            private bool TryProduct(out double result)
-            {
-                if (!TryUnary(out result))
-                    return false;
-                while (true)
-                {
-                    char op = Peek();
-                    if (op != '*' && op != '/')
-                        return true;
-                    position++;
-                    double right;
-                    if (!TryUnary(out right))
-                        return false;
-                    result = op == '*' ? result * right : result / right;
-                }
-            }
-
-            private bool TryUnary(out double result)
-            {
-                result = 0.0;
-                char c = Peek();
-                if (c == '+' || c == '-')
-                {
-                    position++;
-                    if (!TryUnary(out result))
-                        return false;
-                    if (c == '-')
-                        result = -result;
-                    return true;
-                }
-                if (c == '(')
-                {
-                    position++;
-                    if (!TrySum(out result) || Peek() != ')')
-                        return false;
-                    position++;
-                    return true;
-                }
-                if (char.IsDigit(c) || c == '.')
-                    return TryNumber(out result);
-                if (char.IsLetter(c) || c == '_')
-                {
-                    int start = position;
-                    while (position < text.Length && (char.IsLetterOrDigit(text[position]) || text[position] == '_'))
-                        position++;
-                    return context.TryGetNumber(text.Substring(start, position - start), out result);
-                }
                 return false;
             }
+        }
 
-            private bool TryNumber(out double result)
-            {
-                int start = position;
-                while (position < text.Length && (char.IsDigit(text[position]) || text[position] == '.'))
-                    position++;
-                if (position < text.Length && (text[position] == 'e' || text[position] == 'E'))
-                {
-                    int mark = position++;
-                    if (position < text.Length && (text[position] == '+' || text[position] == '-'))
-                        position++;
-                    if (position < text.Length && char.IsDigit(text[position]))
-                        while (position < text.Length && char.IsDigit(text[position]))
-                            position++;
-                    else
-                        position = mark;
-                }
-                return double.TryParse(text.Substring(start, position - start), NumberStyles.Float, CultureInfo.InvariantCulture, out result);
-            }
-
-            private char Peek()
-            {
-                SkipBlanks();
-                return position < text.Length ? text[position] : '\0';
-            }
-
-            private void SkipBlanks()
-            {
-                while (position < text.Length && char.IsWhiteSpace(text[position]))
-                    position++;
-            }
+        // Compute has no literal for infinities and NaN, so they are written as divisions by zero.
+        private static string Format(double number)
+        {
+            if (double.IsNaN(number))
+                return "(0E0/0E0)";
+            if (double.IsInfinity(number))
+                return number > 0 ? "(1E0/0E0)" : "(-1E0/0E0)";
+            return "(" + number.ToString("E16", CultureInfo.InvariantCulture) + ")";
         }
     }
 }
@@ -301,12 +222,9 @@ namespace Agilent.B1500.Scripting.ServiceInterface
 {
     public class InvalidLabelAsUserDefinedObjectException : Exception
     {
-        public string Label { get; private set; }
-
         public InvalidLabelAsUserDefinedObjectException(string label)
             : base(string.Format("'{0}' cannot be used as a label of a user-defined object.", label))
         {
-            Label = label;
         }
     }
 }

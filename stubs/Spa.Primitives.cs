@@ -45,28 +45,19 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Primitives.ServiceInterface
     // Power compliance outside the range an SMU accepts.
     public class SmuPwrCmpOutOfRangeException : Exception
     {
-        public double Value { get; private set; }
-
         public SmuPwrCmpOutOfRangeException(double value, double minimum, double maximum)
             : base(string.Format(System.Globalization.CultureInfo.InvariantCulture,
                 "Power compliance {0} W is out of range ({1} W to {2} W, or OFF).", value, minimum, maximum))
         {
-            Value = value;
         }
     }
 
     // A text that names none of the allowed choices.
     public abstract class OutOfOptionsException : Exception
     {
-        public string Value { get; private set; }
-
-        public IDescriptorSet Options { get; private set; }
-
         protected OutOfOptionsException(string what, string value, IDescriptorSet options)
             : base(FormatMessage(what, value, options))
         {
-            Value = value;
-            Options = options;
         }
 
         private static string FormatMessage(string what, string value, IDescriptorSet options)

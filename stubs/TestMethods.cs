@@ -226,23 +226,11 @@ namespace Agilent.B1500.Test.Methods
                 constants.Add(pair.Key, pair.Value);
         }
 
-        public int Count
-        {
-            get { return constants.Count; }
-        }
-
         // Adds a constant, replacing one with the same name.
         public void Add(Agilent.B1500.Scripting.Constant constant)
         {
             Throw.ForNull(constant);
             constants[constant.Name] = constant;
-        }
-
-        // The constant with that name, or null.
-        public Agilent.B1500.Scripting.Constant Find(string name)
-        {
-            Agilent.B1500.Scripting.Constant constant;
-            return name != null && constants.TryGetValue(name, out constant) ? constant : null;
         }
 
         public void Clear()
@@ -294,12 +282,9 @@ namespace Agilent.B1500.Test.Methods.ServiceInterface
 
     public class InvalidDatumNameException : Exception
     {
-        public string Name { get; private set; }
-
         public InvalidDatumNameException(string name, Exception inner)
             : base(string.Format("'{0}' is not a valid datum name.", name), inner)
         {
-            Name = name;
         }
     }
 }

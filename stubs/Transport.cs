@@ -215,7 +215,7 @@ namespace Agilent.B1500.Transport
     // A transport package of a primitive test: a name and one parameter pack.
     public class PrimitiveTestSetup
     {
-        private const string Magic = "B1500-PTS-1";
+        private const string Magic = "PACKAGE-1";
         private readonly ParameterPack pack = new ParameterPack();
 
         public string Name { get; private set; }

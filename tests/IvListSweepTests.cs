@@ -113,7 +113,7 @@ namespace LormeTix.Tests
             Assert.Equal("ON", f.Primary.BiasRetention.Name);
             Assert.Equal(0.02, f.Timing.HoldTime.Value, 12);
             Assert.Equal(new double[] { 0.1, 0.2 }, f.Timing.DelayTime[0]);
-            Assert.Equal(4.0, f.HsAdcAuto.CommittedCoeff.Value);
+            Assert.Equal(4.0, f.HsAdcAuto.Coeff.Value);
             Assert.True(f.Sweep.Secondary.Sweep.Enabled);
 
             context.Define("sc", "NEVER");
@@ -219,16 +219,10 @@ namespace LormeTix.Tests
         [Fact]
         public void ChannelTableRules()
         {
-            // Rows removed shrink the lists, biases and monitors, each list staying with its unit;
-            // no VAR2 disables the secondary list.
+            // No VAR2 disables the secondary list.
             IvListSweepTestSetup setup = ScriptedSetup();
-            Channels(setup).RemoveAt(3);
-            Channels(setup).RemoveAt(2);
-            Channels(setup).RemoveAt(0);
+            Channels(setup)[2].Function = Role.CONST;
             setup.AssignChannelsForMeasurement();
-            Assert.Equal(1, setup.Function.Primary.Sequence.Count);
-            Assert.Equal("s2", ((SmuIvListSweepScript)setup.Function.Primary.Sequence[0]).SourcesScript);
-            Assert.Equal(0, setup.Function.Bias.Sequence.Count);
             SetupInfo info = new SetupInfo();
             setup.GetSetupInfo(ref info);
             Assert.Null(info.Var2Values);

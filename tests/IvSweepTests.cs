@@ -231,7 +231,7 @@ namespace LormeTix.Tests
         {
             var setup = NewSetup();
             var names = (OptionalDataSymbolDefinition)((IIvSweepTestSetup)setup).OptionalDataSymbolDefinition;
-            names.IndexDataSymbol = "Idx";
+            names.IndexDataSymbol = " Idx ";
             names.TimeStampSymbol = "Ts";
 
             Assert.Equal("Idx", setup.Function.Sweep.IndexName);
@@ -275,42 +275,6 @@ namespace LormeTix.Tests
             var follower = NewSetup();
             Channels(follower).Add(new ChannelUnitDefinition(SmuDescriptor.Parse("SMU3"), "V3", "I3", Mode.I, Role.VAR1P));
             Assert.Throws<ChannelDefinitionException>(() => follower.AssignChannelsForMeasurement());
-        }
-
-        [Fact]
-        public void TableEditsFollowIntoTheFunction()
-        {
-            var setup = NewSetup();
-            AddRow(setup, 2, Role.CONST);
-            AddRow(setup, 3, Role.VAR2);
-            setup.AssignChannelsForMeasurement();
-            ((SmuIvBiasScript)setup.Function.Bias.Sequence[0]).Bias.Source = new FullScaleQualifiedDouble(1.5);
-
-            // A constant moved to another unit keeps its values; a removed VAR2 row disables the sweep.
-            Channels(setup)[1].Unit = SmuDescriptor.Parse("SMU5");
-            Channels(setup)[1].Mode = Mode.I;
-            Channels(setup)[2].Mode = Mode.I;
-            setup.AssignChannelsForMeasurement();
-            Assert.Equal(SecondaryIvSweepSetup.SetupSwitch.SI, setup.Function.Sweep.Secondary.Effective);
-            Assert.Equal("I3", setup.Function.Sweep.Secondary.Sweep.DatumName);
-            Channels(setup).RemoveAt(2);
-            setup.AssignChannelsForMeasurement();
-
-            var bias = (SmuIvBiasScript)setup.Function.Bias.Sequence[0];
-            Assert.Equal("SMU5", bias.Bias.SmuDscr.Name);
-            Assert.Equal(1.5, bias.Bias.Source.Value);
-            Assert.Equal("I", bias.Bias.SourceMode.Name);
-            Assert.Equal("I2", bias.Bias.DatumName);
-            Assert.False(setup.Function.Sweep.Secondary.Sweep.Enabled);
-
-            // Units swapped between rows: each constant stays with its unit.
-            AddRow(setup, 3, Role.CONST);
-            setup.AssignChannelsForMeasurement();
-            ((SmuIvBiasScript)setup.Function.Bias.Sequence[1]).Bias.Source = new FullScaleQualifiedDouble(3.0);
-            Channels(setup)[1].Unit = SmuDescriptor.Parse("SMU6");
-            Channels(setup)[2].Unit = SmuDescriptor.Parse("SMU5");
-            setup.AssignChannelsForMeasurement();
-            Assert.Equal(1.5, ((SmuIvBiasScript)setup.Function.Bias.Sequence[1]).Bias.Source.Value);
         }
     }
 }

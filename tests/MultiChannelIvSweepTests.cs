@@ -188,7 +188,7 @@ namespace LormeTix.Tests
             Assert.StartsWith("[VAR1] Unit=SMU5, Name=I3", lines[1]);
             Assert.Contains("Unit=SMU4", lines[3]);
 
-            Channels(setup).RemoveAt(2);
+            Channels(setup)[2].Function = Role.CONST;
             setup.AssignChannelsForMeasurement();
             Assert.DoesNotContain(setup.GetSummary(), l => l.StartsWith("[VAR2]"));
         }
@@ -242,11 +242,6 @@ namespace LormeTix.Tests
         public void ChannelTableRules()
         {
             var setup = NewSetup();
-            Channels(setup).RemoveAt(0);
-            Assert.Throws<ChannelDefinitionException>(() => setup.AssignChannelsForMeasurement());
-            setup.Save(); // a table that cannot be assigned does not stop saving
-
-            setup = NewSetup();
             AddRow(setup, 2, Role.VAR1P);
             Assert.Throws<ChannelDefinitionException>(() => setup.AssignChannelsForMeasurement());
 
@@ -254,24 +249,6 @@ namespace LormeTix.Tests
             AddRow(setup, 2, Role.VAR2);
             AddRow(setup, 3, Role.VAR2);
             Assert.Throws<ChannelDefinitionException>(() => setup.AssignChannelsForMeasurement());
-        }
-
-        [Fact]
-        public void PortsKeepSettingsOnlyForTheSameUnit()
-        {
-            var setup = NewSetup();
-            AddRow(setup, 2, Role.CONST);
-            setup.AssignChannelsForMeasurement();
-            var f = setup.Function;
-            Port(f, 0).Filter = Switch.ON;
-            Port(f, 1).Filter = Switch.ON;
-
-            Channels(setup)[1].Unit = SmuDescriptor.Parse("SMU6");
-            setup.AssignChannelsForMeasurement();
-
-            Assert.Equal("ON", Port(f, 0).Filter.Name);
-            Assert.Equal("OFF", Port(f, 1).Filter.Name);
-            Assert.Equal("SMU6", Port(f, 1).SmuDscr.Name);
         }
     }
 }

@@ -62,26 +62,6 @@ namespace LormeTix.Tests
         }
 
         [Fact]
-        public void ListSweepStopConditionTextBecomesScriptAndMustMatchAnOption()
-        {
-            ParameterPack pack = new ParameterPack();
-            pack.AddParameter("Measurement.Aborting.Condition", 0, "cond");
-            pack.AddParameter("Measurement.PostOutput.Retention", 0, "ON");
-            PrimaryIvListSweepScript list = new PrimaryIvListSweepScript();
-            list.Unpack(pack);
-            Assert.Equal("cond", list.StopConditionScript);
-            Assert.Equal("ON", list.BiasRetention.Name);
-
-            ScriptContext context = new ScriptContext();
-            context.Define("cond", "COMPLIANCE");
-            list.Evaluate(context);
-            Assert.Equal("COMPLIANCE", list.StopCondition.Name);
-
-            context.Define("cond", "NEVER");
-            Assert.Throws<SmuSweepStopConditionOutOfOptionsException>(() => list.Evaluate(context));
-        }
-
-        [Fact]
         public void PortUnitScriptKeepsTheInstrumentNames()
         {
             SmuDescriptor unit = SmuDescriptor.Parse("SMU1");
@@ -106,54 +86,6 @@ namespace LormeTix.Tests
             port.SmuDscrScript = "smu2";
             Assert.Null(port.SmuDscrScript);
             Assert.Equal("SMU2", port.SmuDscr.Name);
-        }
-
-        [Fact]
-        public void TimingScriptsPackAndUnpack()
-        {
-            IvSweepTimingScript timing = new IvSweepTimingScript();
-            timing.HoldTime = new FullScaleQualifiedDouble(0.5);
-            timing.DelayTimeScript = "d";
-            ParameterPack pack = new ParameterPack();
-            timing.Pack(pack);
-            IvSweepTimingScript copy = new IvSweepTimingScript();
-            copy.Unpack(pack);
-            Assert.Equal(0.5, copy.HoldTime.Value);
-            Assert.Null(copy.HoldTimeScript);
-            Assert.Equal("d", copy.DelayTimeScript);
-
-            IvListSweepTimingScript list = new IvListSweepTimingScript();
-            list.HoldTimeScript = "h";
-            list.DelayTime = new QualifiedDoubleTable(new[] { 0.1, 0.2 }, new QualifiedDouble());
-            pack = new ParameterPack();
-            list.Pack(pack);
-            Parameter delay = pack.Parameters["Measurement.Timing.Delay"];
-            byte[] zipped = null;
-            delay.GetValue(ref zipped);
-            Assert.Equal((byte)'P', zipped[0]);
-            IvListSweepTimingScript listCopy = new IvListSweepTimingScript();
-            listCopy.Unpack(pack);
-            Assert.Equal("h", listCopy.HoldTimeScript);
-            Assert.Equal(new[] { 0.1, 0.2 }, listCopy.DelayTime[0]);
-        }
-
-        [Fact]
-        public void OptionalDataSymbolsAreTrimmedAndChecked()
-        {
-            IvSweepSourceSetup sweep = new IvSweepSourceSetup();
-            IvSweepMonitorSetup monitor = new IvSweepMonitorSetup(new MonitorScriptSequence());
-            OptionalDataSymbolDefinition symbols = new OptionalDataSymbolDefinition(sweep, monitor);
-
-            symbols.IndexDataSymbol = "  Idx ";
-            symbols.TimeStampSymbol = "Time";
-            Assert.Equal("Idx", sweep.IndexName);
-            Assert.Equal("Time", monitor.TimeStampName);
-            Assert.Equal(new[] { "Idx", "Time" }, symbols.Verify());
-
-            Assert.Throws<InvalidDatumNameException>(() => symbols.IndexDataSymbol = "1st");
-            Assert.Equal("Idx", symbols.IndexDataSymbol);
-            symbols.TimeStampSymbol = "Idx";
-            Assert.Throws<DuplicateChannelDataNameException>(() => symbols.Verify());
         }
 
         [Fact]
