@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 
 using Agilent.B1500.Instrumentation.Models.Generic.Primitives.ServiceInterface;
+using Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
 using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
 using Agilent.B1500.ObjectModels;
@@ -141,6 +142,50 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public void Evaluate(IScriptContext context)
         {
             port.Evaluate(context);
+        }
+
+        /// <summary>
+        /// Writes a constant row into the old bias kept for its unit (see ScriptParameter.Take) or
+        /// a new one: unit, name and forced quantity.
+        /// </summary>
+        internal void ApplyToBias(BiasSetupSequence biases, object[] oldBiases, List<ChannelUnitDefinition> table, ISetupContext context)
+        {
+            SmuDescriptor unit = Unit;
+            bool v = mode == ChannelMode.V;
+            SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, biases.Count, unit, b => b.Bias.SmuDscr, table, biases.Add)
+                ?? (SmuIvBiasSetup)biases.Add(context, unit);
+            bias.Bias.SmuDscr = unit;
+            bias.Bias.DatumName = DatumName;
+            bias.Effective = v ? SmuIvBiasSetup.SetupSwitch.SV : SmuIvBiasSetup.SetupSwitch.SI;
+            bias.Bias.SourceMode = v ? BiasSourceMode.V : BiasSourceMode.I;
+            bias.Dependent = false;
+        }
+
+        /// <summary>
+        /// Writes the row into the old monitor kept for its unit or a new one: unit and V/I names.
+        /// </summary>
+        internal void ApplyToMonitor(MonitorSetupSequence monitors, object[] oldMonitors, List<ChannelUnitDefinition> table, ISetupContext context)
+        {
+            SmuDescriptor unit = Unit;
+            SmuIvMonitorSetup monitor = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitors.Count, unit, m => m.SmuDscr, table, monitors.Add)
+                ?? (SmuIvMonitorSetup)monitors.Add(context, unit);
+            monitor.SmuDscr = unit;
+            monitor.VName = vName;
+            monitor.IName = iName;
+        }
+
+        /// <summary>
+        /// The V and I names of the monitors that ApplyToMonitor wrote.
+        /// </summary>
+        internal static void CollectMonitorNames(MonitorSetupSequence monitors, IList<string> names)
+        {
+            for (int i = 0; i < monitors.Count; ++i) {
+                SmuIvMonitorSetup monitor = monitors[i] as SmuIvMonitorSetup;
+                if (monitor != null) {
+                    names.Add(monitor.VName);
+                    names.Add(monitor.IName);
+                }
+            }
         }
 
         public void Pack(IParameterPack package, int index)

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Agilent.B1500.Instrumentation.Models.LormeTix.Intrinsics;
 using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives;
 using Agilent.B1500.Instrumentation.Models.LormeTix.Primitives.ServiceInterface;
 using Agilent.B1500.Test.Methods.PrimitiveTest.ServiceInterface;
@@ -110,27 +109,14 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             object[] oldBiases = biases.SetupSequenceIO;
             biases.Clear();
             foreach (ChannelUnitDefinition channel in consts) {
-                SmuDescriptor unit = channel.Unit;
-                bool v = channel.Mode == ChannelUnitDefinition.ChannelMode.V;
-                SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, biases.Count, unit, b => b.Bias.SmuDscr, Channels, biases.Add)
-                    ?? (SmuIvBiasSetup)biases.Add(context, unit);
-                bias.Bias.SmuDscr = unit;
-                bias.Bias.DatumName = channel.DatumName;
-                bias.Bias.SourceMode = v ? BiasSourceMode.V : BiasSourceMode.I;
-                bias.Effective = v ? SmuIvBiasSetup.SetupSwitch.SV : SmuIvBiasSetup.SetupSwitch.SI;
-                bias.Dependent = false;
+                channel.ApplyToBias(biases, oldBiases, Channels, context);
             }
 
             MonitorSetupSequence monitors = function.Monitor.Sequence;
             object[] oldMonitors = monitors.SetupSequenceIO;
             monitors.Clear();
             foreach (ChannelUnitDefinition channel in Channels) {
-                SmuDescriptor unit = channel.Unit;
-                SmuIvMonitorSetup monitor = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitors.Count, unit, m => m.SmuDscr, Channels, monitors.Add)
-                    ?? (SmuIvMonitorSetup)monitors.Add(context, unit);
-                monitor.SmuDscr = unit;
-                monitor.VName = channel.VName;
-                monitor.IName = channel.IName;
+                channel.ApplyToMonitor(monitors, oldMonitors, Channels, context);
             }
         }
 

@@ -149,13 +149,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 names.Add(sweep.Secondary.Sweep.DatumName);
             }
             CollectBiasDatumNames(bias.Sequence, names);
-            for (int i = 0; i < monitor.Sequence.Count; i++) {
-                SmuIvMonitorSetup unit = monitor.Sequence[i] as SmuIvMonitorSetup;
-                if (unit != null) {
-                    names.Add(unit.VName);
-                    names.Add(unit.IName);
-                }
-            }
+            ChannelUnitDefinition.CollectMonitorNames(monitor.Sequence, names);
             names.Add(sweep.IndexName);
             names.Add(monitor.TimeStampName);
         }

@@ -365,20 +365,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                         Sweep.Secondary.Effective = v ? SecondaryIvSweepSetup.SetupSwitch.SV : SecondaryIvSweepSetup.SetupSwitch.SI;
                         break;
                     default:
-                        SmuIvBiasSetup bias = ScriptParameter.Take<SmuIvBiasSetup>(oldBiases, Bias.Sequence.Count, unit, b => b.Bias.SmuDscr, channels, Bias.Sequence.Add)
-                            ?? (SmuIvBiasSetup)Bias.Sequence.Add(context, unit);
-                        bias.Bias.SmuDscr = unit;
-                        bias.Bias.DatumName = channel.DatumName;
-                        bias.Effective = v ? SmuIvBiasSetup.SetupSwitch.SV : SmuIvBiasSetup.SetupSwitch.SI;
-                        bias.Bias.SourceMode = v ? BiasSourceMode.V : BiasSourceMode.I;
-                        bias.Dependent = false;
+                        channel.ApplyToBias(Bias.Sequence, oldBiases, channels, context);
                         break;
                 }
-                SmuIvMonitorSetup item = ScriptParameter.Take<SmuIvMonitorSetup>(oldMonitors, monitor.Sequence.Count, unit, m => m.SmuDscr, channels, monitor.Sequence.Add)
-                    ?? (SmuIvMonitorSetup)monitor.Sequence.Add(context, unit);
-                item.SmuDscr = unit;
-                item.VName = channel.VName;
-                item.IName = channel.IName;
+                channel.ApplyToMonitor(monitor.Sequence, oldMonitors, channels, context);
             }
         }
 
@@ -386,13 +376,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         protected override void CollectDatumNames(IList<string> names)
         {
             base.CollectDatumNames(names);
-            for (int i = 0; i < monitor.Sequence.Count; ++i) {
-                SmuIvMonitorSetup item = monitor.Sequence[i] as SmuIvMonitorSetup;
-                if (item != null) {
-                    names.Add(item.VName);
-                    names.Add(item.IName);
-                }
-            }
+            ChannelUnitDefinition.CollectMonitorNames(monitor.Sequence, names);
             names.Add(monitor.TimeStampName);
             names.Add(Sweep.IndexName);
         }
