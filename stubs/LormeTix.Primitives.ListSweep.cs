@@ -327,11 +327,7 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
 
         public SmuSecondaryListSweepSetup()
         {
-            enabled = false;
-            datumName = string.Empty;
-            smuDscr = SmuDescriptor.CreateVirtual();
-            sources = new double[][] { new double[] { 0.0, 0.5, 1.0 } };
-            compliance = new FullScaleQualifiedDouble(0.1);
+            Preset();
         }
 
         protected SmuSecondaryListSweepSetup(SmuSecondaryListSweepSetup x)
@@ -393,7 +389,8 @@ namespace Agilent.B1500.Instrumentation.Models.LormeTix.Primitives
             set { compliance = SweepSeries.Value(value, "value"); }
         }
 
-        public virtual void Preset()
+        // Back to the defaults.
+        public void Preset()
         {
             enabled = false;
             datumName = string.Empty;
