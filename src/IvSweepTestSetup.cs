@@ -86,8 +86,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public IvSweepScriptFunction.Binding FunctionBinding
         {
             get { return function; }
-            // Replacing the binding does not re-define channelDefinition here; the getters and
-            // Evaluate call Define again before they use it.
+            // Replacing the binding does not re-define channelDefinition here; every use of its
+            // table calls Define again first.
             set { Throw.ForNotBindable(value); function = value; }
         }
 
@@ -238,6 +238,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         {
             ResourceLabelTable labels = new ResourceLabelTable();
             
+            channelDefinition.Define(function.Bound);
             for (int i = 0; i < channelDefinition.Count; ++i)
             {
                 channelDefinition[i].PoolResourceLabel(labels);
@@ -256,7 +257,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             {
                 // Saving must not fail because channels are incomplete, so assignment errors are
                 // deliberately ignored here.
-                channelDefinition.AssignChannels();
+                channelDefinition.Define(function.Bound).AssignChannels();
             }
             catch (ChannelDefinitionException)
             {
@@ -267,7 +268,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         // Protected methods to override PrimitiveTestSetup
         protected override void AssignChannels()
         {
-            channelDefinition.AssignChannels();
+            channelDefinition.Define(function.Bound).AssignChannels();
         }
 
 

@@ -104,8 +104,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             set
             {
                 // A value that fails the bindability check is rejected before it replaces the
-                // current function. ChannelDefinition and Evaluate rebind to the new function when
-                // they are next used.
+                // current function. Every use of the channel table rebinds it to the new
+                // function first.
                 Throw.ForNotBindable(value);
                 function = value;
             }
@@ -319,6 +319,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
             // Each channel adds its own labels to the shared table. With no channels, an empty
             // table is returned.
+            channelDefinition.Define(function.Bound);
             for (int i = 0; i < channelDefinition.Count; i++)
             {
                 channelDefinition[i].PoolResourceLabel(table);
@@ -338,7 +339,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             // ChannelDefinitionException is swallowed and the setup is saved as it stands.
             try
             {
-                channelDefinition.AssignChannels();
+                channelDefinition.Define(function.Bound).AssignChannels();
             }
             catch (ServiceInterface.ChannelDefinitionException)
             {
@@ -351,7 +352,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         /// </summary>
         protected override void AssignChannels()
         {
-            channelDefinition.AssignChannels();
+            channelDefinition.Define(function.Bound).AssignChannels();
         }
 
         /// <summary>

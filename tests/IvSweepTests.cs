@@ -153,6 +153,11 @@ namespace LormeTix.Tests
             var back = (IvSweepTestSetup)serializer.Deserialize(new StringReader(writer.ToString()));
 
             var g = back.Function;
+            // The loaded function's table is the one assigned and labelled.
+            g.ChannelsIO[1].VName = "Vc";
+            back.AssignChannelsForMeasurement();
+            Assert.Equal("Vc", ((SmuIvBiasScript)g.Bias.Sequence[0]).Bias.DatumName);
+            Assert.Contains("Vc", back.CreateResourceLabels().ToArray());
             Assert.Equal("VS", g.PrimarySweep.StartScript);
             Assert.Equal(3.0, g.PrimarySweep.Stop.Value);
             Assert.Equal("H", g.Timing.HoldTimeScript);

@@ -164,6 +164,9 @@ namespace LormeTix.Tests
             var loaded = (MultiChannelIvSweepTestSetup)serializer.Deserialize(new StringReader(text.ToString()));
 
             var f = loaded.Function;
+            f.ChannelsIO[3].VName = "Vc";
+            loaded.AssignChannelsForMeasurement();
+            Assert.Equal("Vc", ((SmuIvBiasScript)f.Bias.Sequence[0]).Bias.DatumName);
             Assert.Equal("T", f.Monitor.TimeStampName);
             Assert.Equal(4, Channels(loaded).Count);
             Assert.Equal("U", Channels(loaded)[1].UnitIO);
