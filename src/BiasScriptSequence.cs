@@ -51,7 +51,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         }
         #endregion
 
-        #region UncertainCloneable Members (Overrides)
+        #region ICloneable Members (Overrides)
 
         public override object Clone()
         {

@@ -541,7 +541,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         }
         #endregion
 
-        #region Ipackable Members
+        #region IPackable Members
 
         /// <summary>
         /// A script is packed as a string in place of the value. A literal delay table is packed

@@ -39,7 +39,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix {
         protected OptionalDataSymbolDefinitionBase(OptionalDataSymbolDefinitionBase x)
         {
             indexDataSymbol = x.indexDataSymbol;
-            timeStampSymbol = x.timeStampSymbol;;
+            timeStampSymbol = x.timeStampSymbol;
         }
 
         public virtual bool TimeStampCapable {
