@@ -82,7 +82,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         [XmlIgnore()]
         IHrAdcAutoIntegTimeScript IHrAdcScript.Auto
         {
-            get { return (IHrAdcAutoIntegTimeScript)this.Auto; }
+            get { return this.Auto; }
         }
 
         [XmlIgnore()]
@@ -115,7 +115,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         [XmlIgnore()]
         IHrAdcManualIntegTimeScript IHrAdcScript.Manual
         {
-            get { return (IHrAdcManualIntegTimeScript)this.Manual; }
+            get { return this.Manual; }
         }
 
         [XmlIgnore()]
@@ -140,7 +140,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         [XmlIgnore()]
         IHrAdcPlcIntegTimeScript IHrAdcScript.Plc
         {
-            get { return (IHrAdcPlcIntegTimeScript)this.Plc; }
+            get { return this.Plc; }
         }
 
         [XmlIgnore()]

@@ -73,8 +73,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         /// </summary>
         protected IvListSweepTestSetup(IvListSweepTestSetup x) : base(x)
         {
-            function = (IvListSweepScriptFunction)((MeasurementFunction)x.function).Clone();
-            channelDefinition = (IvListSweepChannelDefinition)((VolatileObject)x.channelDefinition).Clone();
+            function = (IvListSweepScriptFunction)x.function.Clone();
+            channelDefinition = (IvListSweepChannelDefinition)x.channelDefinition.Clone();
 
             channelDefinition.Define(function);
         }
@@ -152,7 +152,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public override void Preset()
         {
             base.Preset();
-            ((MeasurementFunction)function).Preset(Setup.GlobalContext);
+            function.Preset(Setup.GlobalContext);
         }
 
         /// <summary>
@@ -178,9 +178,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             {
                 IParameterPack paramPack = package.CreateTestParameterPack();
 
-                IvListSweepScriptFunction func = function;
-
-                channelDefinition.Define(func).Unpack(paramPack);
+                channelDefinition.Define(function).Unpack(paramPack);
                 // The bypass supplies the unit-name translation for port and monitor units. It
                 // lives only while the function unpacks.
                 using (IvListSweepChannelUnitBypass bypass = new IvListSweepChannelUnitBypass(channelDefinition))
@@ -189,7 +187,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                     tset.Add("Measurement.Port.Unit", bypass.Translation);
                     tset.Add("Measurement.Monitor.Unit", bypass.Translation);
 
-                    func.Unpack(paramPack, tset);
+                    function.Unpack(paramPack, tset);
                 }
                 channelDefinition.SyncPortScripts();
 
@@ -256,7 +254,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
         protected override TestDataStream CreateTestDataStream()
         {
-            return new TestDataStream(((MeasurementFunction)function).GetData(), function.Sweep.Primary.Count);
+            return new TestDataStream(function.GetData(), function.Sweep.Primary.Count);
         }
 
         /// <summary>
@@ -272,7 +270,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             int secondaryPoints = function.Sweep.Secondary.Sweep.Enabled ? function.Sweep.Secondary.Sweep.Count : 1;
 
             StringCollection primaryVarNames = new StringCollection();
-            for (int i = 0; i < ((SetupSequence)function.Sweep.Primary.Sequence).Count; i++)
+            for (int i = 0; i < function.Sweep.Primary.Sequence.Count; i++)
             {
                 primaryVarNames.Add(function.Sweep.Primary.Sequence[i].Sweep.DatumName);
             }

@@ -65,8 +65,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             // The copy clones the function and the channel definition, then re-defines the cloned
             // channels against the cloned function, so the copy never shares state with the
             // original.
-            function = new IvSweepScriptFunction.Binding((IvSweepScriptFunction)(((MeasurementFunction)x.function.Bound).Clone()));
-            channelDefinition = (IvSweepChannelDefinition)(((VolatileObject)x.channelDefinition).Clone());
+            function = new IvSweepScriptFunction.Binding((IvSweepScriptFunction)x.function.Bound.Clone());
+            channelDefinition = (IvSweepChannelDefinition)x.channelDefinition.Clone();
             channelDefinition.Define(function.Bound);
         }
 
@@ -116,13 +116,13 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             get { return dataProcessDefinition; }
             // The incoming value is cloned, so the caller's object is not shared. A null value
             // fails in Verify.NotNull before the field changes.
-            set { dataProcessDefinition = (DataProcessDefinition)((Verify.NotNull((ICloneable)value)).Clone()); }
+            set { dataProcessDefinition = (DataProcessDefinition)Verify.NotNull(value).Clone(); }
         }
 
         public OutputDefinition OutputIO
         {
             get { return output; }
-            set { output = (OutputDefinition)((Verify.NotNull((ICloneable)value)).Clone()); }
+            set { output = (OutputDefinition)Verify.NotNull(value).Clone(); }
         }
 
 
@@ -144,7 +144,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         public override void Preset()
         {
             base.Preset();
-            ((MeasurementFunction)function.Bound).Preset(Setup.GlobalContext);
+            function.Bound.Preset(Setup.GlobalContext);
         }
 
 
@@ -277,7 +277,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
         {
             IvSweepScriptFunction function = this.function.Bound;
             // The stream length is the primary sample count.
-            return new TestDataStream(((MeasurementFunction)function).GetData(), function.Sweep.Primary.Sweep.SampleCount);
+            return new TestDataStream(function.GetData(), function.Sweep.Primary.Sweep.SampleCount);
         }
 
         // Adds channel data to the internal context
