@@ -215,11 +215,11 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 // AutoZeroSwitch unchanged.
                 Parameter parameter = package.Parameters["Measurement.Adc.HighResolution.AutoZero", index];
                 if (parameter != null) {
-                    string b = null;
-                    parameter.GetValue(ref b);
-                    Switch x = Switch.FindInSet(b);
-                    if (x != null) {
-                        this.AutoZeroSwitch = x;
+                    string text = null;
+                    parameter.GetValue(ref text);
+                    Switch autoZero = Switch.FindInSet(text);
+                    if (autoZero != null) {
+                        this.AutoZeroSwitch = autoZero;
                     }
                 }
             }
@@ -227,15 +227,15 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             {
                 Parameter parameter = package.Parameters["Measurement.Adc.HighResolution.Mode", index];
                 if (parameter != null) {
-                    string b = null;
-                    parameter.GetValue(ref b);
+                    string text = null;
+                    parameter.GetValue(ref text);
                     // Text that matches a known mode becomes a fixed Mode, which also clears any
                     // mode script; any other text is kept as a script for evaluation later.
-                    IDescriptor d = HrAdcIntegTimeSetup.IntegrationMode.FindInSet(b);
-                    if (d != null) {
-                        this.Mode = d;
+                    IDescriptor mode = HrAdcIntegTimeSetup.IntegrationMode.FindInSet(text);
+                    if (mode != null) {
+                        this.Mode = mode;
                     } else {
-                        this.modeScript = b;
+                        this.modeScript = text;
                     }
                 }
             }
@@ -243,20 +243,20 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             {
                 Parameter parameter = package.Parameters["Measurement.Adc.HighResolution.Coeff", index];
                 if (parameter != null) {
-                    string c = null;
-                    parameter.GetValue(ref c);
+                    string script = null;
+                    parameter.GetValue(ref script);
                     // A string value is taken as a coefficient script; if there is no string, the
                     // parameter is read as a number instead.
-                    if (c != null) {
-                        this.IntegTime.CoeffScript = c;
+                    if (script != null) {
+                        this.IntegTime.CoeffScript = script;
                     } else {
                         // Seeds the value with the current coefficient so that it is kept when
                         // GetValue does not supply one.
-                        double b = base.IntegTime.Coeff.Value;
-                        parameter.GetValue(ref b);
+                        double coeff = base.IntegTime.Coeff.Value;
+                        parameter.GetValue(ref coeff);
                         // Assigning Coeff through the setter clears any coefficient script on the
                         // current integration time.
-                        base.IntegTime.Coeff = new FullScaleQualifiedDouble(b);
+                        base.IntegTime.Coeff = new FullScaleQualifiedDouble(coeff);
                     }
                 }
             }

@@ -581,11 +581,11 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             par = package.Parameters["Measurement.Timing.Hold"];
             if (par != null)
             {
-                string scrpt = null;
-                par.GetValue(ref scrpt);
-                if (scrpt != null)
+                string script = null;
+                par.GetValue(ref script);
+                if (script != null)
                 {
-                    HoldTimeScript = scrpt;
+                    HoldTimeScript = script;
                 }
                 else
                 {

@@ -42,37 +42,37 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 		{
 			// The forced quantity sets the unit of start, stop and step, and compliance takes the
 			// other unit: SV means V forced with an A compliance; otherwise the units swap.
-			PhysicalUnit unit_of_first = primary.Effective == PrimaryIvSweepSetup.SetupSwitch.SV ? PhysicalUnit.Voltage : PhysicalUnit.Current;
-			PhysicalUnit unit_of_second = primary.Effective == PrimaryIvSweepSetup.SetupSwitch.SV ? PhysicalUnit.Current : PhysicalUnit.Voltage;
+			PhysicalUnit sourceUnit = primary.Effective == PrimaryIvSweepSetup.SetupSwitch.SV ? PhysicalUnit.Voltage : PhysicalUnit.Current;
+			PhysicalUnit complianceUnit = primary.Effective == PrimaryIvSweepSetup.SetupSwitch.SV ? PhysicalUnit.Current : PhysicalUnit.Voltage;
 
 			// Primary sweep
 			SmuPrimarySweepSetup sweep = primary.Sweep;
-			string[] primary1 = new string[] { 
+			string[] var1Summary = new string[] { 
 				String.Format("Unit={0}", sweep.SmuDscr.Name),
 				String.Format("Name={0}", sweep.DatumName),
 				String.Format("Direction={0}", sweep.Locus.Name),
 				String.Format("Linear/Log={0}", sweep.Scale.Name),
-				String.Format("Start={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Start), unit_of_first),
-				String.Format("Stop={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Stop), unit_of_first),
-				String.Format("Step={0}{1}", UnitPrefixConverter.ConvertToString(sweep.StepWidth), unit_of_first),
+				String.Format("Start={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Start), sourceUnit),
+				String.Format("Stop={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Stop), sourceUnit),
+				String.Format("Step={0}{1}", UnitPrefixConverter.ConvertToString(sweep.StepWidth), sourceUnit),
 				String.Format("No. of Steps={0}", sweep.StepCount.Value),
-				String.Format("Compliance={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Compliance), unit_of_second),
+				String.Format("Compliance={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Compliance), complianceUnit),
 				String.Format("Pwr Comp={0}", sweep.PowerCompliance) 
 			};
-			summaries.Add("[VAR1] " + String.Join(", ", primary1));
+			summaries.Add("[VAR1] " + String.Join(", ", var1Summary));
 
 			// Synchronous sweep
-			SmuSynchronousSweepSetup sync_sweep = sweep.Synchronous;
-			if (sync_sweep.Enabled) {
-				string[] primary1_sync = new string[] { 
-						String.Format("Unit={0}", sync_sweep.SmuDscr.Name),
-						String.Format("Name={0}", sync_sweep.DatumName),
-						String.Format("Offset={0}{1}", UnitPrefixConverter.ConvertToString(sync_sweep.Offset), unit_of_first),
-						String.Format("Ratio={0}", sync_sweep.Ratio),
-						String.Format("Compliance={0}{1}", UnitPrefixConverter.ConvertToString(sync_sweep.Compliance), unit_of_second),
-						String.Format("Pwr Comp={0}", sync_sweep.PowerCompliance.Value)
+			SmuSynchronousSweepSetup synchronous = sweep.Synchronous;
+			if (synchronous.Enabled) {
+				string[] var1pSummary = new string[] { 
+						String.Format("Unit={0}", synchronous.SmuDscr.Name),
+						String.Format("Name={0}", synchronous.DatumName),
+						String.Format("Offset={0}{1}", UnitPrefixConverter.ConvertToString(synchronous.Offset), sourceUnit),
+						String.Format("Ratio={0}", synchronous.Ratio),
+						String.Format("Compliance={0}{1}", UnitPrefixConverter.ConvertToString(synchronous.Compliance), complianceUnit),
+						String.Format("Pwr Comp={0}", synchronous.PowerCompliance.Value)
 				};
-				summaries.Add("[VAR1'] " + String.Join(", ", primary1_sync));
+				summaries.Add("[VAR1'] " + String.Join(", ", var1pSummary));
 			}
 		}
 
@@ -83,21 +83,21 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 				return;
 			}
 
-			PhysicalUnit unit_of_first = secondary.Effective == SecondaryIvSweepSetup.SetupSwitch.SV ? PhysicalUnit.Voltage : PhysicalUnit.Current;
-			PhysicalUnit unit_of_second = secondary.Effective == SecondaryIvSweepSetup.SetupSwitch.SV ? PhysicalUnit.Current : PhysicalUnit.Voltage;
+			PhysicalUnit sourceUnit = secondary.Effective == SecondaryIvSweepSetup.SetupSwitch.SV ? PhysicalUnit.Voltage : PhysicalUnit.Current;
+			PhysicalUnit complianceUnit = secondary.Effective == SecondaryIvSweepSetup.SetupSwitch.SV ? PhysicalUnit.Current : PhysicalUnit.Voltage;
 
 			SmuSecondarySweepSetup sweep = secondary.Sweep;
-			string[] primary2 = new string[] { 
+			string[] var2Summary = new string[] { 
 				String.Format("Unit={0}", sweep.SmuDscr.Name),
 				String.Format("Name={0}", sweep.DatumName),
-				String.Format("Start={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Start), unit_of_first),
-				String.Format("Stop={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Stop), unit_of_first),
-				String.Format("Step={0}{1}", UnitPrefixConverter.ConvertToString(sweep.StepWidth), unit_of_first),
+				String.Format("Start={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Start), sourceUnit),
+				String.Format("Stop={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Stop), sourceUnit),
+				String.Format("Step={0}{1}", UnitPrefixConverter.ConvertToString(sweep.StepWidth), sourceUnit),
 				String.Format("No. of Steps={0}", sweep.StepCount.Value),
-				String.Format("Compliance={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Compliance), unit_of_second),
+				String.Format("Compliance={0}{1}", UnitPrefixConverter.ConvertToString(sweep.Compliance), complianceUnit),
 				String.Format("Pwr Comp={0}", sweep.PowerCompliance) 
 			};
-			summaries.Add("[VAR2] " + String.Join(", ", primary2));
+			summaries.Add("[VAR2] " + String.Join(", ", var2Summary));
 		}
 
 		private static void Summarize(IList<string> summaries, BiasSetupSequence biases)
@@ -110,16 +110,16 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
 				if (constant != null && !constant.Dependent) {
 
-					PhysicalUnit unit_of_first = constant.Effective == SmuIvBiasSetup.SetupSwitch.SV ? PhysicalUnit.Voltage : PhysicalUnit.Current;
-					PhysicalUnit unit_of_second = constant.Effective == SmuIvBiasSetup.SetupSwitch.SV ? PhysicalUnit.Current : PhysicalUnit.Voltage;
+					PhysicalUnit sourceUnit = constant.Effective == SmuIvBiasSetup.SetupSwitch.SV ? PhysicalUnit.Voltage : PhysicalUnit.Current;
+					PhysicalUnit complianceUnit = constant.Effective == SmuIvBiasSetup.SetupSwitch.SV ? PhysicalUnit.Current : PhysicalUnit.Voltage;
 
 					SmuBiasSetup setup = constant.Bias;
 					string[] constants = new string[]{
 						String.Format("Unit={0}", setup.SmuDscr.Name),
 						String.Format("Name={0}", setup.DatumName),
 						String.Format("Source Mode={0}", setup.SourceMode.Name),
-						String.Format("Source={0}{1}", UnitPrefixConverter.ConvertToString(setup.Source), unit_of_first),
-						String.Format("Compliance={0}{1}", UnitPrefixConverter.ConvertToString(setup.Compliance), unit_of_second),
+						String.Format("Source={0}{1}", UnitPrefixConverter.ConvertToString(setup.Source), sourceUnit),
+						String.Format("Compliance={0}{1}", UnitPrefixConverter.ConvertToString(setup.Compliance), complianceUnit),
 					};
 
 					summaries.Add("[CONSTANTS] " + String.Join(", ", constants));

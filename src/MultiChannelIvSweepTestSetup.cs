@@ -847,10 +847,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             for (int i = 0; i < Sequence.Count; i++)
             {
                 // Items that are not scripts are skipped and are not evaluated.
-                var packable = Sequence[i] as IScript;
-                if (packable != null)
+                var script = Sequence[i] as IScript;
+                if (script != null)
                 {
-                    packable.Evaluate(context);
+                    script.Evaluate(context);
                 }
             }
         }
@@ -913,17 +913,17 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 var packable = Sequence[i] as IPackableItem;
                 if (packable != null)
                 {
-                    Transport.Parameter versionNumber = package.Parameters[indices[j++]];
+                    Transport.Parameter unit = package.Parameters[indices[j++]];
                     var tpackable = packable as ITranslatablePackableItem;
                     if (tpackable == null)
                     {
                         // The parameter's own index is passed on, not the loop position, so
                         // packages with gaps in their indices still unpack.
-                        packable.Unpack(package, versionNumber.Index);
+                        packable.Unpack(package, unit.Index);
                     }
                     else
                     {
-                        tpackable.Unpack(package, versionNumber.Index, translations);
+                        tpackable.Unpack(package, unit.Index, translations);
                     }
                 }
             }

@@ -248,10 +248,10 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
                 throw new System.ArgumentNullException();
             }
 
-            IQualifiedDouble s = SetupIntrinsic.CreateOutputVoltageComparisonOff();
-            if (s.ToString() == script.Trim())
+            IQualifiedDouble off = SetupIntrinsic.CreateOutputVoltageComparisonOff();
+            if (off.ToString() == script.Trim())
             {
-                return s;
+                return off;
             }
             else
             {

@@ -341,8 +341,8 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
             Throw.ForNull(context);
             // The step width is captured before start or stop change, so it can be reapplied
             // afterwards when no step script exists.
-            IQualifiedDouble swpstp = (IQualifiedDouble)(base.StepWidth.Clone());
-            bool report_swpstp = false;
+            IQualifiedDouble stepWidth = (IQualifiedDouble)(base.StepWidth.Clone());
+            bool reapplyStepWidth = false;
             // Locus and scale are evaluated first, because the step width handling depends on the
             // scale.
             EvaluateLocusScript(context);
@@ -350,21 +350,21 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest.LormeTix
 
             if (EvaluateStartScript(context))
             {
-                report_swpstp = true;
+                reapplyStepWidth = true;
             }
 
             if (EvaluateStopScript(context))
             {
-                report_swpstp = true;
+                reapplyStepWidth = true;
             }
 
             // When start or stop was scripted and step was not, the step captured earlier is
             // reapplied to the new range. A step script takes precedence.
             if (!EvaluateStepWidthScript(context))
             {
-                if (report_swpstp)
+                if (reapplyStepWidth)
                 {
-                    FixStepWidth(swpstp);
+                    FixStepWidth(stepWidth);
                 }
             }
 
